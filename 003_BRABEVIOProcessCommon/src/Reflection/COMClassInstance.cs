@@ -1,0 +1,213 @@
+using System;
+using System.Diagnostics;
+using Microsoft.Win32;
+using System.Reflection;
+
+
+namespace BRABEVIO.ProcessCommon.Reflection
+{
+	public class COMClassInstance : IDisposable
+	{
+		private Type comType = null;
+		private object comInstance = null;
+		private bool disposed = false;
+		private FileVersionInfo fileVersionInfo = null;	
+
+		public COMClassInstance()
+		{
+		}
+		public COMClassInstance(string className)
+		{
+			Create(className);
+		}
+		~COMClassInstance()
+		{
+			Dispose();
+		}
+
+		public Type COMType
+		{
+			get
+			{
+				return comType;
+			}
+		}
+
+		public object COMInstance
+		{
+			get
+			{
+				return comInstance;
+			}
+		}
+
+		/// <summary>
+		/// Get an instance of a COM by it Class name
+		/// </summary>
+		/// <param name="className">Must be the COM Class name</param>
+		public void Create(string className)
+		{
+			// Releasing any earlier instance marks this object disposed and stops its finalizer,
+			// so both are undone before the new instance is created.
+			Dispose();
+			disposed = false;
+			GC.ReRegisterForFinalize(this);
+
+			comType = Type.GetTypeFromProgID(className);
+			// GetTypeFromProgID returns null when the name is not registered, so this is the only
+			// sign of a missing component.
+			if (comType == null)
+			{
+				comType = null;
+				comInstance = null;
+				throw new Exception("Unable to get COM class '" + className + "' type information. It may not be registered.");
+			}
+
+			comInstance = Activator.CreateInstance(comType);
+			if (comInstance == null)
+			{
+				comType = null;
+				comInstance = null;
+				throw new Exception("Unable to instantiate COM class '" + className + "'");
+			}
+
+			//Lookup the full registry path of the COM
+			//This will tell us where it was loaded from
+			RegistryKey regKey = null;
+			try
+			{
+				// The default value of InprocServer32 is the path of the loaded file. Any failure
+				// here is ignored and leaves FileVersion null.
+				regKey = Registry.ClassesRoot.OpenSubKey(@"CLSID\{" + comType.GUID.ToString() + @"}\InprocServer32");
+				if (regKey != null)
+				{
+					string filePath = (string)regKey.GetValue("");
+					if (filePath != null)
+					{
+						fileVersionInfo = FileVersionInfo.GetVersionInfo(filePath);
+					}
+				}
+			}
+			catch {}
+			finally
+			{
+				if (regKey != null)
+				{
+					regKey.Close();
+				}
+			}
+		}
+
+		public FileVersionInfo FileVersion
+		{
+			get
+			{
+				return fileVersionInfo;
+			}
+		}
+
+		public string GetProperty(string propertyName)
+		{
+			if (comType == null || comInstance == null)
+				return null;
+
+			try
+			{
+				// A value that is not a string fails the cast and returns null, the same as a
+				// missing member or a failed call.
+				return (string)comType.InvokeMember(propertyName, BindingFlags.GetProperty, null, comInstance, null);
+			}
+			catch {}
+
+			return null;
+		}
+
+		public string GetProperty(string propertyName, string defaultValue)
+		{
+			string returnValue = GetProperty(propertyName);
+			// A property that returns null also gets the default.
+			if (returnValue == null)
+				return defaultValue;
+
+			return returnValue;
+		}
+
+		public object InvokeMember(string methodName, object[] parameters)
+		{
+			if (comType == null || comInstance == null)
+				throw new Exception("InvokeMember has called a COM Class that has not been created.");
+
+			// Errors from the call reach the caller, unlike GetProperty and SetProperty.
+			return comType.InvokeMember(methodName, BindingFlags.InvokeMethod, null, comInstance, parameters);
+		}
+
+		public object InvokeMember(string methodName, object[] parameters, bool[] outFlags)
+		{
+			if (comType == null || comInstance == null)
+				throw new Exception("InvokeMember has been called a COM Class that has not been created.");
+
+			// outFlags must be at least as long as parameters. A true entry passes that argument
+			// by reference, so its new value is written back into parameters.
+			ParameterModifier pm = new ParameterModifier(parameters.Length);
+			for (int i=0; i<parameters.Length; i++)
+			{
+				pm[i] = outFlags[i];
+			}
+
+			return comType.InvokeMember(
+				methodName,
+				BindingFlags.InvokeMethod,
+				null,
+				comInstance,
+				parameters,
+				new ParameterModifier[] {pm},
+				null,
+				null);
+		}
+
+		public bool SetProperty(string propertyName, string propertyValue)
+		{
+			if (comType == null || comInstance == null)
+				return false;
+
+			try
+			{
+				comType.InvokeMember(propertyName, BindingFlags.SetProperty, null, comInstance, new object[] {propertyValue});
+			}
+			catch 
+			{
+				return false;
+			}
+
+			return true;
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+
+			GC.SuppressFinalize(this);
+		}
+
+		private void Dispose(bool disposing)
+		{
+			if (!disposed)
+			{
+				if (disposing)
+				{
+					if (comInstance != null)
+					{
+						ReflectionSupport.ReleaseCOMObject(comInstance);
+						comInstance = null;
+					}
+					comType = null;
+						
+					fileVersionInfo = null;
+				}
+			}
+
+			disposed = true;
+		}
+
+	}
+}
