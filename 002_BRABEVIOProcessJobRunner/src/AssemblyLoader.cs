@@ -5,7 +5,6 @@ using System.Diagnostics;
 
 
 using BRABEVIO.Process.Interfaces;
-using BRABEVIO.Process.Common;
 
 namespace BRABEVIO.Process.JobRunner
 {

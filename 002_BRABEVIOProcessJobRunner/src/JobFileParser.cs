@@ -630,9 +630,6 @@ namespace BRABEVIO.Process.JobRunner
 			// node elements. This reader is connected to the main xml document 
 			// reader for validation
 			XmlValidatingReader xvr = new XmlValidatingReader( new XmlTextReader(jobFilename));
-			// A null resolver stops the reader from fetching external resources referenced by the
-			// file.
-			xvr.XmlResolver = null;
 			// Load the XSD file that represents the rules to which this file should conform
 			// Read the application configuration file looking for an override for the XSD Filename
 			string xmlValidate = ConfigurationSettings.AppSettings["XMLValidate"];

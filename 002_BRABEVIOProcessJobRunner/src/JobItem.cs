@@ -5,10 +5,7 @@ using System.Data.OleDb;
 using System.Diagnostics;
 using System.IO;
 using BRABEVIO.ProcessCommon;
-using BRABEVIO.ProcessCommon.BRABEVIOInfo;
-using BRABEVIO.ProcessCommon.BRABEVIOJobRunnerJobLog;
-using BRABEVIO.ProcessCommon.Process;
-using BRABEVIO.ProcessCommon.ProcessRunnerManage;
+using static BRABEVIO.ProcessCommon.BRABEVIOInfo;
 using BRABEVIO.ProcessCommon.Win32;
 using BRABEVIO.Process.Interfaces;
 

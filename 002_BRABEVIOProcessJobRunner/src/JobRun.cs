@@ -6,7 +6,7 @@ using System.Reflection;
 
 using BRABEVIO.Process.Interfaces;
 using BRABEVIO.ProcessCommon;
-using BRABEVIO.ProcessCommon.BRABEVIOInfo;
+using static BRABEVIO.ProcessCommon.BRABEVIOInfo;
 using BRABEVIO.ProcessCommon.Date;
 using BRABEVIO.ProcessCommon.Global;
 using BRABEVIO.ProcessCommon.Trace;

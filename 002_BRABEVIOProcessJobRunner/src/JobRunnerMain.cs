@@ -13,7 +13,6 @@ using BRABEVIO.ProcessCommon;
 using BRABEVIO.ProcessCommon.Global;
 using BRABEVIO.ProcessCommon.Trace;
 using BRABEVIO.ProcessCommon.Date;
-using BRABEVIO.ProcessCommon.DBAccess;
 using JobLogger = BRABEVIO.ProcessCommon.JobLogger;
 using BRABEVIO.ProcessCommon.Mail;
 using MessageType = BRABEVIO.Process.Interfaces.JobLoggerSupport.MessageType;

@@ -1,5 +1,4 @@
 using System;
-using BRABEVIO.ProcessCommon.File;
 using BRABEVIO.ProcessCommon.Trace;
 using BRABEVIO.ProcessCommon.Date;
 using System.Text;
@@ -7,7 +6,7 @@ using System.IO;
 using System.Collections;
 using System.Collections.Specialized;
 using System.Diagnostics;
-using BRABEVIO.Process.Interfaces.JobLoggerSupport;
+using static BRABEVIO.Process.Interfaces.JobLoggerSupport;
 using BRABEVIO.ProcessCommon.Global;
 
 namespace BRABEVIO.Process.StepRunners

@@ -1,6 +1,6 @@
 using System;
 using BRABEVIO.Process.Interfaces;
-using BRABEVIO.Process.Interfaces.JobLoggerSupport;
+using static BRABEVIO.Process.Interfaces.JobLoggerSupport;
 using BRABEVIO.ProcessCommon.Date;
 using BRABEVIO.ProcessCommon.Global;
 

@@ -3,6 +3,7 @@ using System.Collections;
 
 using BRABEVIO.Process.Interfaces;
 using BRABEVIO.ProcessCommon;
+using Global = BRABEVIO.ProcessCommon.Global;
 
 namespace BRABEVIO.Process.StepRunners
 {

@@ -9,7 +9,6 @@ using BRABEVIO.Process.Interfaces;
 using BRABEVIO.ProcessCommon.Date;
 using BRABEVIO.ProcessCommon.Global;
 using BRABEVIO.ProcessCommon.Reflection;
-using BRABEVIO.ProcessCommon.Collections;
 
 namespace BRABEVIO.Process.StepRunners
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using BRABEVIO.Process.Interfaces;
-using BRABEVIO.ProcessCommon.EventLogging;
 using BRABEVIO.ProcessCommon.Global;
 using BRABEVIO.ProcessCommon.IO;
 using BRABEVIO.ProcessCommon.IO.FileTransfer;

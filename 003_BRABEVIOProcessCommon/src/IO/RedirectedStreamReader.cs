@@ -74,7 +74,7 @@ namespace BRABEVIO.ProcessCommon.IO
         /// Starts as the empty string so Output is never null before the read completes.
         /// </summary>
         private string output = "";
-        private Process processRef = null;
+        private System.Diagnostics.Process processRef = null;
         private Thread readThread = null;
         private StreamReader streamRef = null;
         private bool readComplete = false;
@@ -95,7 +95,7 @@ namespace BRABEVIO.ProcessCommon.IO
         /// <exception cref="System.ArgumentNullException">
         /// This exception is thrown when either argument is null.
         /// </exception>
-        public RedirectedStreamReader(Process processRef, StreamReader streamRef)
+        public RedirectedStreamReader(System.Diagnostics.Process processRef, StreamReader streamRef)
         {
             // Ensure clean if bad input and implementation constructs partial and invalid states
             this.output = "";

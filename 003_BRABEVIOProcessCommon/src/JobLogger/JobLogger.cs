@@ -5,7 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Specialized;
 using BRABEVIO.Process.Interfaces;
-using BRABEVIO.Process.Interfaces.JobLoggerSupport;
+using static BRABEVIO.Process.Interfaces.JobLoggerSupport;
 
 #endregion
 

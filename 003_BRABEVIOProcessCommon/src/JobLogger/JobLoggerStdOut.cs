@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized ;
 
 using BRABEVIO.Process.Interfaces ;
-using BRABEVIO.Process.Interfaces.Support ;
 
 namespace BRABEVIO.ProcessCommon.JobLogger
 {

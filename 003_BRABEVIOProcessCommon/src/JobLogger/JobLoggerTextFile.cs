@@ -4,7 +4,6 @@ using System.Collections ;
 using System.Collections.Specialized ;
 using System.IO ;
 using BRABEVIO.Process.Interfaces ;
-using BRABEVIO.Process.Interfaces.Support ;
 
 namespace BRABEVIO.ProcessCommon.JobLogger
 {

@@ -3,7 +3,6 @@ using System.Text ;
 using System.Xml ;
 using System.Collections.Specialized ;
 using BRABEVIO.Process.Interfaces ;
-using BRABEVIO.Process.Interfaces.Support ;
 
 namespace BRABEVIO.ProcessCommon.JobLogger
 {

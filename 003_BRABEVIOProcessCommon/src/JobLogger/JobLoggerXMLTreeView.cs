@@ -4,7 +4,6 @@ using System.Collections.Specialized ;
 using System.Xml ;
 using System.Xml.Serialization;
 using BRABEVIO.Process.Interfaces ;
-using BRABEVIO.Process.Interfaces.Support ;
 
 namespace BRABEVIO.ProcessCommon.JobLogger
 {

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Collections;
 using System.Collections.Specialized;
 using BRABEVIO.ProcessCommon.Trace;
-using BRABEVIO.ProcessInterfaces;
 
 namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 {

@@ -4,7 +4,6 @@ using System.Collections.Specialized ;
 using System.Runtime.InteropServices;
 using System.Text ;
 using BRABEVIO.Process.Interfaces ;
-using BRABEVIO.Process.Interfaces.Support ;
 using BRABEVIO.ProcessCommon.Trace ;
 
 namespace BRABEVIO.ProcessCommon.IO.FileTransfer
@@ -311,7 +310,7 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 		///		Passive - for FTP, use passive mode (no FTP port info exchange)
 		///		TransferType - for FTP, Ascii or Binary transfer - default binary (image)
 		/// </remarks>
-		System.Collections.IDictionary BRABEVIO.Process.Interfaces.IFileTransfer.Parameters
+		System.Collections.IDictionary IFileTransfer.Parameters
 		{
 			get
 			{

@@ -3,7 +3,6 @@ using System.Collections ;
 using System.Collections.Specialized ;
 using System.IO ;
 using BRABEVIO.Process.Interfaces ;
-using BRABEVIO.Process.Interfaces.Support ;
 
 namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 {
@@ -21,7 +20,7 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 		#region IFileTransfer Members
 
 		///	<summary>Parmeter list</summary>
-		System.Collections.IDictionary BRABEVIO.Process.Interfaces.IFileTransfer.Parameters
+		System.Collections.IDictionary IFileTransfer.Parameters
 		{
 			get
 			{
