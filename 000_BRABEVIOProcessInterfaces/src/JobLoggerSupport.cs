@@ -58,17 +58,17 @@ namespace BRABEVIO.Process.Interfaces
 			switch (msgType)
 			{
 				case MessageType.Normal:
-					return "NORMAL  ";
+					return "NORMAL";
 				case MessageType.Progress:
 					return "PROGRESS";
 				case MessageType.Warning:
-					return "WARNING ";
+					return "WARNING";
 				case MessageType.Error:
-					return "ERROR   ";
+					return "ERROR";
 				case MessageType.SevereError:
-					return "SEVERE  ";
+					return "SEVERE";
 				default:
-					return "INFO    ";
+					return "INFO";
 			}
 		}
 
