@@ -99,6 +99,38 @@ namespace BRABEVIO.Process.StepRunners
 		#region ' Public Functions '
 
 		/// <summary>
+		/// Reads the framework arguments, opens the connection on the job's data source and
+		/// creates the settings object.
+		/// </summary>
+		/// <param name="configurationParameters"></param>
+		public override void Initialize(ParameterItems configurationParameters)
+		{
+			initialized = false;
+
+			// Execute joins processFolder and the load file name by concatenation, so the folder
+			// must end with a backslash.
+			processFolder = configurationParameters.GetSingleValue("ProcessFolder");
+			if (processFolder == null)
+			{
+				OnMessage(new JobStepMsgEventArgs("The ProcessFolder value was not specified.", JobLoggerSupport.MessageType.mtError));
+				return;
+			}
+			if (!processFolder.EndsWith(@""))
+			{
+				processFolder += @"";
+			}
+
+			joblogShowStepOutput = configurationParameters.GetSingleValueBoolean("joblogShowStepOutput", true);
+			joblogShowStepParameters = configurationParameters.GetSingleValueBoolean("joblogShowStepParameters", true);
+
+			instanceADOConnection = new ADODB.Connection();
+			instanceADOConnection.Open(configurationParameters.GetSingleValue("DataSourceConnectionString"), "", "", -1);
+			instanceConfigSettings = new CConfigSettings();
+
+			initialized = true;
+		}
+
+		/// <summary>
 		/// Executes the step.
 		/// </summary>
 		/// <param name="stepParameters"></param>
@@ -324,6 +356,8 @@ namespace BRABEVIO.Process.StepRunners
 				
 				instanceCBSLoad = new CBrabevioCBSLoad();
 				instanceCBSLoad.UseBulkLoad = dbLoadUseBulkLoad;
+				instanceCBSLoad.SummaryDuplicateData += new __CBrabevioCBSLoad_SummaryDuplicateDataEventHandler(instanceCBSLoad_SummaryDuplicateData);
+				instanceCBSLoad.DetailDuplicateData += new __CBrabevioCBSLoad_DetailDuplicateDataEventHandler(instanceCBSLoad_DetailDuplicateData);
 				
 				#endregion
 				#region ' Check if we can open a new load group '

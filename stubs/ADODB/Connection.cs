@@ -1,0 +1,39 @@
+// Stand-in for the ADODB interop assembly (Microsoft ActiveX Data Objects): only the Connection
+// members StepRunComDBLoad (009) calls. No database stands behind it here: Open records the
+// connection string and marks the connection open, Close marks it closed.
+namespace ADODB
+{
+	public enum ObjectStateEnum
+	{
+		adStateClosed = 0,
+		adStateOpen = 1
+	}
+
+	public class Connection
+	{
+		private string connectionString = "";
+		private int state = (int)ObjectStateEnum.adStateClosed;
+
+		public string ConnectionString
+		{
+			get { return connectionString; }
+		}
+
+		/// <summary>An ObjectStateEnum value, as ADO gives it</summary>
+		public int State
+		{
+			get { return state; }
+		}
+
+		public void Open(string ConnectionString = "", string UserID = "", string Password = "", int Options = -1)
+		{
+			connectionString = ConnectionString;
+			state = (int)ObjectStateEnum.adStateOpen;
+		}
+
+		public void Close()
+		{
+			state = (int)ObjectStateEnum.adStateClosed;
+		}
+	}
+}
