@@ -100,7 +100,7 @@ namespace BRABEVIO.Process.StepRunners
 				this.OnMessage(new JobStepMsgEventArgs("  From Email:  '" + from + "'"));
 				this.OnMessage(new JobStepMsgEventArgs("  To Email:    '" + to + "'"));
 				this.OnMessage(new JobStepMsgEventArgs("  Subject:     '" + subject + "'"));
-				this.OnMessage(new JobStepMsgEventArgs("  Attachment:  '" + attach + "'"));
+				this.OnMessage(new JobStepMsgEventArgs("  Attachment:  '" + (attach.Count > 0 ? attach[0] : null) + "'"));
 				this.OnMessage(new JobStepMsgEventArgs(""));
 			}
 

@@ -103,7 +103,7 @@ namespace BRABEVIO.ProcessCommon.Mail
             {
               // The file is opened for write with shared access only as a probe. If it is locked
               // or read-only the open throws, and the file is copied to TEMP instead.
-              StreamReader fileStream = new StreamReader(new FileStream((string)paramfilenameAttachmentList[i], FileMode.Open, FileAccess.Write, FileShare.ReadWrite));
+              StreamReader fileStream = new StreamReader(new FileStream((string)paramfilenameAttachmentList[i], FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite));
 
               // dispose of attachment
               fileStream.Close();
