@@ -147,7 +147,7 @@ namespace BRABEVIO.ProcessCommon.Sort
 							// file is still open.
 							if ((null != csrReader.CurrentCSRRecord) && ((null == m_currentCSR) || (0 < result)))
 							{
-								m_currentCSR = (CSRRecord)csrReader.CurrentCSRRecord;
+								m_currentCSR = (CSRRecord)csrReader.CurrentCSRRecord.Clone();
 								csrReaderIdx = i;
 							}
 						}
@@ -388,7 +388,7 @@ namespace BRABEVIO.ProcessCommon.Sort
 			csrReader.FileOpen(filenameInput);
 			while (csrReader.FileMoveNext())
 			{
-				sorter.Add(csrReader.CurrentCSRRecord);
+				sorter.Add((CSRRecord)csrReader.CurrentCSRRecord.Clone());
 			}
 			csrReader.FileClose();
 
