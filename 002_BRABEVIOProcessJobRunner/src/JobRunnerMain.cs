@@ -517,8 +517,7 @@ namespace BRABEVIO.Process.JobRunner
 								JobLogger.JobLogger.WriteEntry( MessageType.Information , "  " + exc.StackTrace ) ;
 								// An exception from RunJob is logged and the loop moves on to the
 								// next job, so one failing job does not stop the others.
-								if ( m_exitCode != Constants.EXITCODE_SUCCESS && m_exitCode != Constants.EXITCODE_WARNING )
-									m_exitCode = Constants.EXITCODE_FAILURE ;
+								m_exitCode = Constants.EXITCODE_FAILURE ;
 								continue ;
 							}
 						} //  if ( paramJob.ToLower() == "all" || job.Name.ToLower() == paramJob.ToLower() ) 
@@ -632,9 +631,9 @@ namespace BRABEVIO.Process.JobRunner
 			m_totalJobWarnings += args.WarningCount ;
 
 			// handle exit code
-			if ( args.WarningCount > 0 && m_exitCode != Constants.EXITCODE_SUCCESS && m_exitCode != Constants.EXITCODE_FAILURE )
+			if ( args.WarningCount > 0 && m_exitCode != Constants.EXITCODE_FAILURE )
 				m_exitCode = Constants.EXITCODE_WARNING ;
-			if ( args.ErrorCount > 0 && m_exitCode != Constants.EXITCODE_SUCCESS && m_exitCode != Constants.EXITCODE_WARNING )
+			if ( args.ErrorCount > 0 )
 				m_exitCode = Constants.EXITCODE_FAILURE ;
 
 			// console message

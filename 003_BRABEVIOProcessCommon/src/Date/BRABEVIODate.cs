@@ -181,8 +181,7 @@ namespace BRABEVIO.ProcessCommon.Date
 					if (usePrecomputedDatesValue) {
 						return CURDAY_Start;
 					} else {
-						return new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0)
-							.AddDays(-1);
+						return new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0);
 					}
 
 				case "**CURWEK":

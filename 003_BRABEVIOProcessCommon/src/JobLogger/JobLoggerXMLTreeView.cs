@@ -18,6 +18,9 @@ namespace BRABEVIO.ProcessCommon.JobLogger
 		/// <summary>XML document being output</summary>
 		private XmlDocument xmlDocument = null ;
 
+		/// <summary>node that new sections and entries are added to</summary>
+		private XmlNode currentNode = null ;
+
 		///	<summary>Last call to Dispose() was called?</summary>
 		private bool disposed = false ;
 
@@ -83,6 +86,7 @@ namespace BRABEVIO.ProcessCommon.JobLogger
 				root.Attributes.Append ( rootTitle ) ;
 				// The root goes last. A document holds only one element at top level.
 				xmlDocument.AppendChild ( root ) ;
+				currentNode = root ;
 			} 
 			catch ( Exception x ) 
 			{
@@ -96,6 +100,8 @@ namespace BRABEVIO.ProcessCommon.JobLogger
 		/// <param name="sectionName">name of sectin ended</param>
 		public void SectionEnd(string sectionName) 
 		{
+			// Closes the innermost open section whatever sectionName says.
+			currentNode = currentNode.ParentNode ;
 		}
 
 		/// <summary>Log a section started</summary>
@@ -118,6 +124,13 @@ namespace BRABEVIO.ProcessCommon.JobLogger
 					builder.Append(" ");
 				}
 			}
+
+			// add a folder that later sections and entries nest under
+			XmlNode			folder		= xmlDocument.CreateElement ( "folder" ) ;
+			XmlAttribute	folderTitle	= xmlDocument.CreateAttribute ( "title" ) ;
+			folderTitle.Value = ( sectionName + " " + builder.ToString () ).TrimEnd () ;
+			folder.Attributes.Append ( folderTitle ) ;
+			currentNode = currentNode.AppendChild ( folder ) ;
 		}
 
 		/// <summary>Write a message</summary>
@@ -150,6 +163,13 @@ namespace BRABEVIO.ProcessCommon.JobLogger
 				// Throws FormatException if format has placeholders that args do not satisfy.
 				builder.AppendFormat(format, args);
 			}
+
+			// add a leaf holding the line to the current section
+			XmlNode			leaf		= xmlDocument.CreateElement ( "leaf" ) ;
+			XmlAttribute	leafTitle	= xmlDocument.CreateAttribute ( "title" ) ;
+			leafTitle.Value = builder.ToString () ;
+			leaf.Attributes.Append ( leafTitle ) ;
+			currentNode.AppendChild ( leaf ) ;
 		}		
 		#region IDisposable Support
 
