@@ -47,6 +47,9 @@ namespace BRABEVIO.Process.Tests
 			using (InstallTree tree = new InstallTree())
 			{
 				File.Copy(Path.Combine(InstallTree.BuiltInstall(), "JobFiles", "Example.xml"), Path.Combine(tree.Root, "JobFiles", "Example.xml"));
+				string folder = "/tmp/BRABEVIOExample/Cleanup";
+				if (Directory.Exists(folder))
+					Directory.Delete(folder, true);
 				RunResult run = tree.Run("Example");
 				Assert.True(run.ExitCode == 0, run.ToString());
 				Assert.Contains(Path.Combine(tree.Root, "JobFiles", "Example.xml"), run.Output);
@@ -56,7 +59,6 @@ namespace BRABEVIO.Process.Tests
 				Assert.Contains("with return code 0", run.Output);
 				Assert.Contains("Completed job Example successfully", run.Output);
 
-				string folder = Path.Combine(tree.Root, "Processes", "Cleanup");
 				Assert.False(File.Exists(Path.Combine(folder, "Old_20000101.txt")));
 				Assert.True(File.Exists(Path.Combine(folder, "New_" + DateTime.Today.ToString("yyyyMMdd") + ".txt")));
 				Assert.Contains("Removed file 'Old_20000101.txt'", tree.JobLog("Example"));
