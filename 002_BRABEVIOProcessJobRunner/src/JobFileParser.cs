@@ -479,7 +479,7 @@ namespace BRABEVIO.Process.JobRunner
 						// An inactive singleprocessstep step produces nothing at all.
 						if (jsi.Active)
 						{
-							// Generated steps are added in fixed order CIMSACCT, CIMSSORT,
+							// Generated steps are added in fixed order BRABEVIOAcct, BRABEVIOSort,
 							// BRABEVIOBill; names get a prefix, e.g. step "S1" gives
 							// "CIMSACCT_S1".
 							JobStepItem jsiAcct = new JobStepItem();
@@ -491,7 +491,7 @@ namespace BRABEVIO.Process.JobRunner
 							// The generated steps copy the programType as written, not lowercased
 							// as ParseStep does.
 							jsiAcct.ProgramType = programType;
-							jsiAcct.ProgramName = "CIMSACCT";
+							jsiAcct.ProgramName = "BRABEVIOAcct";
 							jobSteps.Add(jsiAcct);
 
 							JobStepItem jsiSort = new JobStepItem();
@@ -501,7 +501,7 @@ namespace BRABEVIO.Process.JobRunner
 							jsiSort.ProcessPriorityClass = jsi.ProcessPriorityClass;
 							jsiSort.StepType = JobStepItem.JobStepType.PROCESS;
 							jsiSort.ProgramType = programType;
-							jsiSort.ProgramName = "CIMSSORT";
+							jsiSort.ProgramName = "BRABEVIOSort";
 							jobSteps.Add(jsiSort);
 
 							JobStepItem jsiBill = new JobStepItem();

@@ -5,6 +5,7 @@ namespace BRABEVIO.Process.StepRunners
     using System.Diagnostics;
     using Interfaces;
     using BRABEVIO;
+    using Globals = BRABEVIO.ProcessCommon.Global;
 
     public class StepRunComBRABEVIOBill : JobStepRunner
     {
@@ -15,6 +16,7 @@ namespace BRABEVIO.Process.StepRunners
         private bool joblogShowStepOutput = true;
         private bool joblogShowStepParameters = true;
         private string processFolder = null;
+        private ProcessCommon.Reflection.COMClassInstance instanceCOM = null;
         public override void Initialize(ParameterItems configurationParameters)
         {
 
@@ -35,6 +37,73 @@ namespace BRABEVIO.Process.StepRunners
             // log shows the step's output and parameters unless switched off.
             joblogShowStepOutput = configurationParameters.GetSingleValueBoolean("joblogShowStepOutput", true);
             joblogShowStepParameters = configurationParameters.GetSingleValueBoolean("joblogShowStepParameters", true);
+
+            // Calling Initialize again releases the previous component instance first.
+            if (instanceCOM != null)
+            {
+                instanceCOM.Dispose();
+            }
+            instanceCOM = new ProcessCommon.Reflection.COMClassInstance("BrabevioBill.CDetailBilling");
+        }
+
+        /// <summary>
+        /// Runs the BRABEVIOBill component on the detail file (Detail.txt by default), writing the
+        /// summary, bill detail and ident files (BillSummary.txt, BillDetail.txt, Ident.txt by default)
+        /// </summary>
+        public override int Execute(ParameterItems stepParameters)
+        {
+            int exitCode = Globals.Constants.EXITCODE_FAILURE;
+            if (instanceCOM == null)
+            {
+                OnMessage(new JobStepMsgEventArgs("BRABEVIOBill has not been initialized"));
+                return exitCode;
+            }
+
+            instanceCOM.SetProperty("InputFileName", FileName(stepParameters, "InputFileName", "Detail.txt"));
+            instanceCOM.SetProperty("SummaryFileName", FileName(stepParameters, "SummaryFileName", "BillSummary.txt"));
+            instanceCOM.SetProperty("DetailFileName", FileName(stepParameters, "DetailFileName", "BillDetail.txt"));
+            instanceCOM.SetProperty("IdentFileName", FileName(stepParameters, "IdentFileName", "Ident.txt"));
+            instanceCOM.SetProperty("DataSourceName", DBDataSource);
+            instanceCOM.SetProperty("DataSourceUID", DBUser);
+            instanceCOM.SetProperty("DataSourcePWD", DBPass);
+
+            // The logged values are read back from the component; the password is not logged.
+            if (joblogShowStepParameters)
+            {
+                OnMessage(new JobStepMsgEventArgs("BRABEVIOBill Arguments are:"));
+                foreach (string name in new string[] {"InputFileName", "SummaryFileName", "DetailFileName", "IdentFileName", "DataSourceName", "DataSourceUID"})
+                {
+                    OnMessage(new JobStepMsgEventArgs(String.Format("  {0,-19}'{1}'", name + ":", instanceCOM.GetProperty(name))));
+                }
+                OnMessage(new JobStepMsgEventArgs(""));
+            }
+
+            try
+            {
+                if ((bool)instanceCOM.InvokeMember("Bill", null))
+                    exitCode = Globals.Constants.EXITCODE_SUCCESS;
+                else
+                    OnMessage(new JobStepMsgEventArgs(String.Format("**BRABEVIOBill was unable to read '{0}'", instanceCOM.GetProperty("InputFileName"))));
+            }
+            catch (Exception ex)
+            {
+                OnMessage(new JobStepMsgEventArgs(String.Format("**Error executing BRABEVIOBill: {0}", ex.Message)));
+            }
+            return exitCode;
+        }
+
+        /// <summary>
+        /// The named step parameter, or else the default name; a name with no backslash is taken
+        /// under the process folder
+        /// </summary>
+        private string FileName(ParameterItems stepParameters, string parameterName, string defaultName)
+        {
+            string filename = stepParameters.Exists(parameterName) ? stepParameters.GetSingleValue(parameterName) : defaultName;
+            if (filename.IndexOf(@"\") < 0)
+            {
+                filename = System.IO.Path.Combine(processFolder, filename);
+            }
+            return filename;
         }
         public override void Dispose()
         {
@@ -44,13 +113,17 @@ namespace BRABEVIO.Process.StepRunners
         }
 
         /// <summary>
-        /// Holds no resources of its own; it only sets the disposed flag, so calling Dispose again
-        /// does nothing more.
+        /// Releases the component instance; calling Dispose again does nothing more.
         /// </summary>
         private void Dispose(bool disposing)
         {
             if (!disposed)
             {
+                if (disposing && instanceCOM != null)
+                {
+                    instanceCOM.Dispose();
+                }
+                instanceCOM = null;
             }
             disposed = true;
         }

@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using Microsoft.Win32;
 using System.Reflection;
+using System.IO;
+using System.Runtime.InteropServices;
 
 
 namespace BRABEVIO.ProcessCommon.Reflection
@@ -53,9 +55,17 @@ namespace BRABEVIO.ProcessCommon.Reflection
 			disposed = false;
 			GC.ReRegisterForFinalize(this);
 
-			comType = Type.GetTypeFromProgID(className);
-			// GetTypeFromProgID returns null when the name is not registered, so this is the only
-			// sign of a missing component.
+			try
+			{
+				comType = Type.GetTypeFromProgID(className);
+			}
+			catch (NotImplementedException)
+			{
+				// The runtime has no COM activation (Mono): the class is a managed one.
+				comType = GetManagedTypeFromProgID(className);
+			}
+			// GetTypeFromProgID returns null when the name is not registered (as the managed look-up
+			// does when no class has it), so this is the only sign of a missing component.
 			if (comType == null)
 			{
 				comType = null;
@@ -96,6 +106,46 @@ namespace BRABEVIO.ProcessCommon.Reflection
 					regKey.Close();
 				}
 			}
+		}
+
+		/// <summary>
+		/// The managed class whose [ProgId], or else full name, is the ProgID, looked for in the
+		/// assemblies already loaded, then in the JobLibrary folder; null when none is.
+		/// </summary>
+		private static Type GetManagedTypeFromProgID(string progID)
+		{
+			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type type = FindProgID(assembly, progID);
+				if (type != null)
+					return type;
+			}
+			foreach (string file in Directory.GetFiles(Path.Combine(BRABEVIOInfo.Admin.InstallLocation, "Process Engine/JobLibrary"), "*.dll"))
+			{
+				try
+				{
+					Type type = FindProgID(Assembly.LoadFrom(file), progID);
+					if (type != null)
+						return type;
+				}
+				catch {}
+			}
+			return null;
+		}
+
+		private static Type FindProgID(Assembly assembly, string progID)
+		{
+			try
+			{
+				foreach (Type type in assembly.GetTypes())
+				{
+					ProgIdAttribute progId = (ProgIdAttribute)Attribute.GetCustomAttribute(type, typeof(ProgIdAttribute));
+					if (String.Compare(progId != null ? progId.Value : type.FullName, progID, true) == 0)
+						return type;
+				}
+			}
+			catch {}
+			return null;
 		}
 
 		public FileVersionInfo FileVersion
