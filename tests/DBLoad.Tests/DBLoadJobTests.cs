@@ -66,7 +66,7 @@ namespace BRABEVIO.Process.Tests
 			{
 				string log = RunJob(tree, Step("Load", "<Parameters><Parameter LoadType=\"Ident\" FileName=\"Ident.txt\" />"
 					+ "<Parameter LoadType=\"Bogus\" FileName=\"Ident.txt\" /></Parameters>"));
-				Assert.Contains("ERROR          Unknown load type 'Bogus'", log);
+				Assert.Matches(@"ERROR +Unknown load type 'Bogus'", log);
 				Assert.Contains("Ident load completed. 1 records loaded.", log);
 				Assert.DoesNotContain("Loading Summary", log);
 				Assert.Contains("with return code 0", log);

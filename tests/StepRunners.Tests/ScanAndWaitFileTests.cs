@@ -71,7 +71,7 @@ namespace BRABEVIO.Process.Tests
 				string log = tree.JobLog("ScanMissing");
 				Assert.Contains("Unable to consolidate: Missing file in folder 'ServerB' for 20240104", log);
 				Assert.Contains("with return code 16", run.Output);
-				Assert.Contains("WARNING          Missing file in folder 'ServerB' for 20240104", log);
+				Assert.Matches(@"WARNING +Missing file in folder 'ServerB' for 20240104", log);
 				Assert.Contains("with return code 8", run.Output);
 				Assert.Equal(new string[] { "A-4th" }, File.ReadAllLines(Path.Combine(folder, "CurrentCSR.txt")));
 			}
