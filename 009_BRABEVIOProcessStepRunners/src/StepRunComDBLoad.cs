@@ -115,9 +115,9 @@ namespace BRABEVIO.Process.StepRunners
 				OnMessage(new JobStepMsgEventArgs("The ProcessFolder value was not specified.", JobLoggerSupport.MessageType.mtError));
 				return;
 			}
-			if (!processFolder.EndsWith(@""))
+			if (!processFolder.EndsWith(@"\"))
 			{
-				processFolder += @"";
+				processFolder += @"\";
 			}
 
 			joblogShowStepOutput = configurationParameters.GetSingleValueBoolean("joblogShowStepOutput", true);
