@@ -87,5 +87,27 @@ namespace BRABEVIO.Process.Tests
 			Assert.Equal("north/" + Environment.GetEnvironmentVariable("PATH") + "/" + today.AddDays(1 - today.Day).ToString("yyyyMMdd") + "-" + today.AddDays(-1).ToString("yyyyMMdd"),
 				MacroExpander.ExpandMacroString("%SITE%/%Path%/%CURMON_start%-%preday_end%"));
 		}
+
+		[Fact]
+		public void DateStampTraceListenerStampsEachLineAtItsIndent()
+		{
+			System.IO.TextWriter console = Console.Out;
+			System.IO.StringWriter output = new System.IO.StringWriter();
+			Console.SetOut(output);
+			try
+			{
+				BRABEVIO.ProcessCommon.Trace.DateStampTraceListener listener = new BRABEVIO.ProcessCommon.Trace.DateStampTraceListener();
+				listener.IndentLevel = 1;
+				listener.WriteLine("hello");
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			string line = output.ToString();
+			Assert.StartsWith("  ", line);
+			Assert.EndsWith(" hello\n" + Environment.NewLine, line);
+			DateTime.Parse(line.Substring(2, line.IndexOf(" hello") - 2));
+		}
 	}
 }

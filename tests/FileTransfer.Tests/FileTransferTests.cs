@@ -163,3 +163,38 @@ namespace BRABEVIO.Process.Tests
 		}
 	}
 }
+
+namespace BRABEVIO.Process.Tests
+{
+	/// <summary>FileTransferHTTP's copy, which no step reaches, through the wininet stand-in</summary>
+	public class FileTransferHttpTests : IClassFixture<HttpServer>
+	{
+		private readonly HttpServer http;
+
+		public FileTransferHttpTests(HttpServer http)
+		{
+			this.http = http;
+			// The library's .dll.config maps wininet.dll to libwininet.so beside the library.
+			string stub = Path.Combine(Path.GetDirectoryName(typeof(BRABEVIO.ProcessCommon.IO.FileTransfer.FileTransferHTTP).Assembly.Location), "libwininet.so");
+			if (!File.Exists(stub))
+				File.Copy(Path.Combine(InstallTree.BuiltInstall(), "Process Engine", "JobLibrary", "libwininet.so"), stub);
+		}
+
+		[Fact]
+		public void CopiesAServerFileAndFailsWithTheStatusForAMissingOne()
+		{
+			File.WriteAllText(Path.Combine(http.Root, "page.txt"), "served");
+			string local = Path.Combine(http.Root, "copy.txt");
+			using (BRABEVIO.ProcessCommon.IO.FileTransfer.IFileTransfer transfer = new BRABEVIO.ProcessCommon.IO.FileTransfer.FileTransferHTTP())
+			{
+				transfer.Parameters = new System.Collections.Specialized.HybridDictionary();
+				transfer.Parameters["ServerName"] = "127.0.0.1";
+				transfer.OpenConnection();
+				transfer.CopyFile("/page.txt", local, true);
+				Assert.Equal("served", File.ReadAllText(local));
+				System.Exception missing = Assert.ThrowsAny<System.Exception>(() => transfer.CopyFile("/none.txt", local, true));
+				Assert.Contains("404", missing.Message);
+			}
+		}
+	}
+}

@@ -10,15 +10,35 @@ namespace BRABEVIO.Process.Tests
 	/// Debian's python3-pyftpdlib on 127.0.0.1:21 (the port FileTransferFTP uses) with user "user",
 	/// password "pass" and a folder of its own, started for the ftp tests and killed after them.
 	/// </summary>
-	public class FtpServer : IDisposable
+	public class FtpServer : PythonServer
 	{
-		public readonly string Root = Path.Combine(Path.GetTempPath(), "brabevio-ftp-" + Guid.NewGuid().ToString("N"));
+		public FtpServer() : base("-m pyftpdlib -i 127.0.0.1 -p 21 -w -u user -P pass -d \"{0}\"", 21)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Python's http.server on 127.0.0.1:80 (the port FileTransferHTTP uses) serving a folder of its own.
+	/// </summary>
+	public class HttpServer : PythonServer
+	{
+		public HttpServer() : base("-m http.server 80 --bind 127.0.0.1 --directory \"{0}\"", 80)
+		{
+		}
+	}
+
+	/// <summary>
+	/// A server run by /usr/bin/python3 on 127.0.0.1 for a folder of its own ({0} in the arguments).
+	/// </summary>
+	public class PythonServer : IDisposable
+	{
+		public readonly string Root = Path.Combine(Path.GetTempPath(), "brabevio-server-" + Guid.NewGuid().ToString("N"));
 		private readonly System.Diagnostics.Process server;
 
-		public FtpServer()
+		public PythonServer(string arguments, int port)
 		{
 			Directory.CreateDirectory(Root);
-			ProcessStartInfo psi = new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p 21 -w -u user -P pass -d \"" + Root + "\"");
+			ProcessStartInfo psi = new ProcessStartInfo("/usr/bin/python3", String.Format(arguments, Root));
 			psi.UseShellExecute = false;
 			psi.RedirectStandardOutput = true;
 			psi.RedirectStandardError = true;
@@ -29,11 +49,11 @@ namespace BRABEVIO.Process.Tests
 			server.BeginErrorReadLine();
 			for (int i = 0; ; i++)
 			{
-				try { using (new TcpClient("127.0.0.1", 21)) break; }
+				try { using (new TcpClient("127.0.0.1", port)) break; }
 				catch (SocketException) { if (i == 100) break; Thread.Sleep(100); }
 			}
 			if (server.HasExited)
-				throw new InvalidOperationException("pyftpdlib did not start on 127.0.0.1:21");
+				throw new InvalidOperationException(psi.Arguments + " did not start on 127.0.0.1:" + port);
 		}
 
 		public void Dispose()
