@@ -3,9 +3,10 @@
 // detail records, one for each resource of a record:
 //   <identifier>=<value>[;<identifier>=<value>]...,<header>,<start yyyyMMdd>,<end yyyyMMdd>,<rate code>,<amount>
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Text;
+using BRABEVIO.ProcessCommon.IO.CSRParser;
 
 namespace BrabevioAcct
 {
@@ -22,10 +23,11 @@ namespace BrabevioAcct
 		/// <summary>Writes the detail file from the CSR file; false when the input cannot be read</summary>
 		public bool Account()
 		{
-			string[] lines;
+			// The records are read with the common library's CSR reader (plain and CSR+ lines).
+			CSRReader reader = new CSRReader();
 			try
 			{
-				lines = File.ReadAllLines(InputFileName);
+				reader.FileOpen(InputFileName);
 			}
 			catch (IOException)
 			{
@@ -33,44 +35,19 @@ namespace BrabevioAcct
 			}
 			using (StreamWriter detail = new StreamWriter(OutputFileName))
 			{
-				foreach (string line in lines)
+				while (reader.FileMoveNext())
 				{
-					if (line.Trim().Length == 0)
-						continue;
-					// header,<date start>,<date end>,<time start>,<time end>,<shift>,<#IDs>[,<ID name>,<ID value>]...,<#RATEs>[,<RATE ID>,<Amount>]...
-					List<string> f = Fields(line.StartsWith("CSR+") ? line.Substring(25 + int.Parse(line.Substring(20, 3))) : line);
-					int ids = int.Parse(f[6]);
+					CSRRecord record = reader.CurrentCSRRecord;
 					List<string> pairs = new List<string>();
-					for (int i = 0; i < ids; i++)
-						pairs.Add(f[7 + 2 * i] + "=" + f[8 + 2 * i]);
-					int rates = 7 + 2 * ids;
-					for (int i = 0; i < int.Parse(f[rates]); i++)
-						detail.WriteLine(string.Join(";", pairs) + "," + f[0] + "," + f[1] + "," + (f[2].Length > 0 ? f[2] : f[1]) + "," + f[rates + 1 + 2 * i] + "," + f[rates + 2 + 2 * i]);
+					for (int i = 0; i < record.Identifiers.Count; i++)
+						pairs.Add(record.Identifiers.Item(i).Name + "=" + record.Identifiers.Item(i).Value);
+					for (int i = 0; i < record.Resources.Count; i++)
+						detail.WriteLine(string.Join(";", pairs) + "," + record.RecordHeader + "," + record.DateStart.ToString("yyyyMMdd") + "," + record.DateEnd.ToString("yyyyMMdd")
+							+ "," + record.Resources.Item(i).RateCode + "," + record.Resources.Item(i).Value.ToString(CultureInfo.InvariantCulture));
 				}
 			}
+			reader.FileClose();
 			return true;
-		}
-
-		/// <summary>The comma-separated fields of a line, a double-quoted field keeping its commas</summary>
-		private static List<string> Fields(string line)
-		{
-			List<string> fields = new List<string>();
-			StringBuilder field = new StringBuilder();
-			bool quoted = false;
-			foreach (char c in line)
-			{
-				if (c == '"')
-					quoted = !quoted;
-				else if (c == ',' && !quoted)
-				{
-					fields.Add(field.ToString());
-					field.Length = 0;
-				}
-				else
-					field.Append(c);
-			}
-			fields.Add(field.ToString());
-			return fields;
 		}
 	}
 }
