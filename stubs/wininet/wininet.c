@@ -93,6 +93,13 @@ static void Url(Handle *c, const char *name, int directory, char *url, size_t si
 		strcat(url, "/");
 }
 
+/* What a request without a file to write receives (e.g. the Content-Length lines of a bodiless
+   FTP request) is dropped, not written to stdout as libcurl's default does */
+static size_t Discard(char *data, size_t size, size_t count, void *user)
+{
+	return size * count;
+}
+
 static void Prepare(Handle *c, const char *url)
 {
 	curl_easy_reset(c->curl);
@@ -101,6 +108,7 @@ static void Prepare(Handle *c, const char *url)
 	curl_easy_setopt(c->curl, CURLOPT_DEBUGFUNCTION, OnResponse);
 	curl_easy_setopt(c->curl, CURLOPT_DEBUGDATA, c);
 	curl_easy_setopt(c->curl, CURLOPT_ERRORBUFFER, c->error);
+	curl_easy_setopt(c->curl, CURLOPT_WRITEFUNCTION, Discard);
 	if (c->user) curl_easy_setopt(c->curl, CURLOPT_USERNAME, c->user);
 	if (c->password) curl_easy_setopt(c->curl, CURLOPT_PASSWORD, c->password);
 	if (!c->passive) curl_easy_setopt(c->curl, CURLOPT_FTPPORT, "-");
@@ -232,6 +240,7 @@ int FtpGetFile(void *connection, const char *remoteFile, const char *newFile, in
 		return free(local), errno = ERROR_FILE_NOT_FOUND, 0;
 	Url(c, remoteFile, 0, url, sizeof url);
 	Prepare(c, url);
+	curl_easy_setopt(c->curl, CURLOPT_WRITEFUNCTION, fwrite);
 	curl_easy_setopt(c->curl, CURLOPT_WRITEDATA, f);
 	curl_easy_setopt(c->curl, CURLOPT_TRANSFERTEXT, (long) ((flags & 3) == FTP_TRANSFER_TYPE_ASCII));
 	int ok = Perform(c), error = errno;

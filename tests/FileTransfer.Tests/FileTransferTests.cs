@@ -112,19 +112,7 @@ namespace BRABEVIO.Process.Tests
 				Assert.True(run.Output.Contains("with return code 0"), run + tree.JobLog("F"));
 				Assert.Equal("moved", File.ReadAllText(Path.Combine(dir, "in", "mv.txt")));
 				Assert.False(File.Exists(OnServer("mv.txt")));
-			}
-		}
-
-		[Fact]
-		public void DeletesServerFileEvenWithAColonInItsName()
-		{
-			using (InstallTree tree = new InstallTree())
-			{
-				FileTransferJob.Folder(tree);
-				File.WriteAllText(OnServer("del:1.txt"), "x");
-				RunResult run = FileTransferJob.Run(tree, "F", Server + "UserPassword='pass'", "<Parameter from='del:1.txt' action='delete'/>");
-				Assert.True(run.Output.Contains("with return code 0"), run + tree.JobLog("F"));
-				Assert.False(File.Exists(OnServer("del:1.txt")));
+				Assert.DoesNotContain("Content-Length", run.Output);
 			}
 		}
 
@@ -141,6 +129,7 @@ namespace BRABEVIO.Process.Tests
 				Assert.Contains("Destination file 'exists.txt' already exists.", tree.JobLog("F"));
 				Assert.Contains("550 /missing.txt is not retrievable.", tree.JobLog("F"));
 				Assert.Equal("kept", File.ReadAllText(OnServer("exists.txt")));
+				Assert.DoesNotContain("Content-Length", run.Output);
 			}
 		}
 

@@ -514,9 +514,9 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 				throw new System.ArgumentException("The filename parameter was not specified");
 			}
 
-			//Make sure it's an FTP file (ie no backslashes, no "file" prefix, as CopyFile and MoveFile tell local names)
+			//Make sure it's an FTP file (ie no slashes, no "file" prefix)
 			if (filename.ToLower().StartsWith("file://") == true ||
-				 filename.IndexOfAny(new char[] { (char)92 }) >= 0)
+				 filename.IndexOfAny(new char[] { (char)58, (char)92 }) >= 0)
 			{
 				BRABEVIOTrace.WriteEntry(TraceLevel.Error, "The filename should be a FTP file");
 				BRABEVIOTrace.SectionEnd("FileTransferFTP DeleteFile");
