@@ -1,6 +1,6 @@
 // Stand-in for the ADODB interop assembly (Microsoft ActiveX Data Objects): only the Connection
-// members StepRunComDBLoad (009) calls. No database stands behind it here: Open records the
-// connection string and marks the connection open, Close marks it closed.
+// members StepRunComDBLoad (009) calls. No database stands behind it here: Open marks the
+// connection open, Close marks it closed.
 namespace ADODB
 {
 	public enum ObjectStateEnum
@@ -11,13 +11,7 @@ namespace ADODB
 
 	public class Connection
 	{
-		private string connectionString = "";
 		private int state = (int)ObjectStateEnum.adStateClosed;
-
-		public string ConnectionString
-		{
-			get { return connectionString; }
-		}
 
 		/// <summary>An ObjectStateEnum value, as ADO gives it</summary>
 		public int State
@@ -25,9 +19,8 @@ namespace ADODB
 			get { return state; }
 		}
 
-		public void Open(string ConnectionString = "", string UserID = "", string Password = "", int Options = -1)
+		public void Open(string ConnectionString, string UserID, string Password, int Options)
 		{
-			connectionString = ConnectionString;
 			state = (int)ObjectStateEnum.adStateOpen;
 		}
 
