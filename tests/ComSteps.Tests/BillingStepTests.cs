@@ -4,7 +4,7 @@ using static BRABEVIO.Process.Tests.ComStepTests;
 
 namespace BRABEVIO.Process.Tests
 {
-	/// <summary>The BRABEVIOAcct (006) and BRABEVIOBill (007) steps and singleprocessstep, issue 9</summary>
+	/// <summary>The BRABEVIOAcct (006) and BRABEVIOBill (007) steps and singleprocessstep</summary>
 	public class BillingStepTests
 	{
 		private const string CSR =

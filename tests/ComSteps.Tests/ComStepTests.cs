@@ -23,7 +23,7 @@ namespace BRABEVIO.Process.Tests
 		}
 	}
 
-	/// <summary>The generic COM step (005) and the BRABEVIOSort step (008), issue 8</summary>
+	/// <summary>The generic COM step (005) and the BRABEVIOSort step (008)</summary>
 	public class ComStepTests
 	{
 		/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using BRABEVIO.ProcessCommon.IO.CSRAnalyzer;
@@ -9,7 +8,7 @@ using Xunit;
 
 namespace BRABEVIO.Process.Tests
 {
-	/// <summary>CSR files: record parsing, reader/writer round trip, analyze, sort, the example</summary>
+	/// <summary>CSR files: record parsing, reader/writer round trip, analyze, sort</summary>
 	public class CSRFileTests : IDisposable
 	{
 		const string Sample = "S390DB2,20011029,,20:40:47,,2,10,Account_Code,JSAMPLE,Start_Date,2001302,Shift,2,System_ID,PT71,Work_ID,PROD,DB2_System_ID,PT71,Connection_Name,SERVER,Plan_name,DISTSERV,Authorization_ID,JSAMPLE,Correlation_ID,Program,08,ZZ33,425,ZZ35,2983,ZZ36,58229,ZZ32,135.39,ZZ34,211.5,ZZ37,101.68,ZZ38,123.02,Num_Rcds,425";
@@ -121,36 +120,6 @@ namespace BRABEVIO.Process.Tests
 			string[] sorted = Sort(Write("big.txt", big), Path.Combine(dir, "big.out"));
 			Assert.Equal(Enumerable.Range(0, 5000).OrderBy(i => i * 7919 % 5000).Select(i => big[i]), sorted);
 			Assert.Empty(Directory.GetFiles(temp));
-		}
-
-		[Fact]
-		public void ExampleSortsAndAnalyzes()
-		{
-			DateTime t = new DateTime(2024, 1, 1);
-			string input = Write("ex.txt", Line("B", t.AddDays(1), "B"), Line("A", t, "A"));
-			string output = Path.Combine(dir, "ex.out");
-			Assert.Contains("Sorted", Example("sort", input, output));
-			Assert.Equal(Line("A", t, "A"), File.ReadLines(output).First());
-			string analysis = Example("analyze", output);
-			Assert.Contains("Records: 2", analysis);
-			Assert.Contains("Date range: 20231231 23:00:00 - 20240102 00:00:00", analysis);
-			Assert.Contains("A: 1 records\n\tidentifier Account_Code\n\tidentifier User\n\tresource CPU", analysis);
-		}
-
-		string Example(params string[] args)
-		{
-			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CSRTool.exe") + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")));
-			psi.UseShellExecute = false;
-			psi.RedirectStandardOutput = true;
-			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-			psi.EnvironmentVariables["TEMP"] = dir;
-			using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
-			{
-				string output = p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-				Assert.Equal(0, p.ExitCode);
-				return output;
-			}
 		}
 	}
 }

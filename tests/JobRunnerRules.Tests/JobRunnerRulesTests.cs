@@ -8,7 +8,7 @@ using Xunit;
 
 namespace BRABEVIO.Process.JobRunnerRules.Tests
 {
-	/// <summary>The rules of issue 3, each checked on a job file run through the built JobRunner.exe</summary>
+	/// <summary>The JobRunner rules, each checked on a job file run through the built JobRunner.exe</summary>
 	public class JobRunnerRulesTests
 	{
 		const string Clean = "type='Process' programType='net' programName='CleanupScan'";
@@ -163,53 +163,36 @@ namespace BRABEVIO.Process.JobRunnerRules.Tests
 		}
 
 		/// <summary>Defaults and macros reach the CleanupScan step Look; Copy copies a generated file</summary>
-		static InstallTree RunMacroJob()
-		{
-			InstallTree tree = new InstallTree();
-			WriteJob(tree, "Mac", "<Job id='Mac' joblogShowStepParameters='true'>" +
-				"<Defaults Color='job' Size='job'><Default programName='CleanupScan' Only='cs' /></Defaults>" +
-				"<Process id='Gen'><Defaults Size='process' /><Steps>" +
-				"<Step id='Look' " + Clean + "><Parameters DaysToRetainFiles='30' Color='step' Names='%JobName%/%ProcessName%/%StepName%' Folders='%ProcessFolder%|%BRABEVIOInstallLocation%|%TEMP%' /></Step>" +
-				"<Step id='Copy' type='Process' programType='net' programName='FileTransfer'><Parameters type='windows' />" +
-				"<Parameters from='%ProcessFolder%\\gen.txt' to='%ProcessFolder%\\copy.txt' />" +
-				"<GenerateExternalFile filename='gen.txt' autoRemove='true'>%JobName% %StepName% %LogDate%</GenerateExternalFile>" +
-				"<GenerateExternalFile filename='keep.txt'>kept</GenerateExternalFile></Step>" +
-				"</Steps></Process></Job>");
-			RunResult run = tree.Run("Mac", "All", "All", "All", "20240301");
-			Assert.True(run.ExitCode == 0, run.ToString());
-			return tree;
-		}
-
 		[Fact]
-		public void DefaultsReachStepsLackingTheParameterAndProgramDefaultsOnlyThatProgram()
+		public void DefaultsMacrosAndGeneratedFilesReachTheSteps()
 		{
-			using (InstallTree tree = RunMacroJob())
+			using (InstallTree tree = new InstallTree())
 			{
+				WriteJob(tree, "Mac", "<Job id='Mac' joblogShowStepParameters='true'>" +
+					"<Defaults Color='job' Size='job'><Default programName='CleanupScan' Only='cs' /></Defaults>" +
+					"<Process id='Gen'><Defaults Size='process' /><Steps>" +
+					"<Step id='Look' " + Clean + "><Parameters DaysToRetainFiles='30' Color='step' Names='%JobName%/%ProcessName%/%StepName%' Folders='%ProcessFolder%|%BRABEVIOInstallLocation%|%TEMP%' /></Step>" +
+					"<Step id='Copy' type='Process' programType='net' programName='FileTransfer'><Parameters type='windows' />" +
+					"<Parameters from='%ProcessFolder%\\gen.txt' to='%ProcessFolder%\\copy.txt' />" +
+					"<GenerateExternalFile filename='gen.txt' autoRemove='true'>%JobName% %StepName% %LogDate%</GenerateExternalFile>" +
+					"<GenerateExternalFile filename='keep.txt'>kept</GenerateExternalFile></Step>" +
+					"</Steps></Process></Job>");
+				RunResult run = tree.Run("Mac", "All", "All", "All", "20240301");
+				Assert.True(run.ExitCode == 0, run.ToString());
 				string log = tree.JobLog("Mac");
+
+				// Defaults reach steps lacking the parameter; program defaults only that program
 				Assert.Contains("'Color'='step'", log);
 				Assert.Equal(1, Count(log, "'Color'='job'"));
 				Assert.Equal(2, Count(log, "'Size'='process'"));
 				Assert.DoesNotContain("'Size'='job'", log);
 				Assert.Equal(1, Count(log, "'Only'='cs'"));
-			}
-		}
 
-		[Fact]
-		public void MacrosExpandInParameterValues()
-		{
-			using (InstallTree tree = RunMacroJob())
-			{
-				string log = tree.JobLog("Mac");
+				// Macros expand in parameter values
 				Assert.Contains("'Names'='Mac/Gen/Look'", log);
 				Assert.Contains("'Folders'='" + Path.Combine(tree.ProcessFolder, "Gen") + "|" + tree.Root + "|" + tree.Temp + "'", log);
-			}
-		}
 
-		[Fact]
-		public void GeneratedFileIsWrittenExpandedBeforeTheStepAndRemovedOnlyWithAutoRemove()
-		{
-			using (InstallTree tree = RunMacroJob())
-			{
+				// A generated file is written expanded before the step and removed only with autoRemove
 				string folder = Path.Combine(tree.ProcessFolder, "Gen");
 				Assert.Equal("Mac Copy 20240301", File.ReadAllText(Path.Combine(folder, "copy.txt")));
 				Assert.False(File.Exists(Path.Combine(folder, "gen.txt")));
