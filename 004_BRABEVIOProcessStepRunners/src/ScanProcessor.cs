@@ -239,9 +239,9 @@ namespace BRABEVIO.Process.StepRunners
 					}
 
 				}
-				catch (Exception exc)
+				catch (Exception)
 				{
-					throw exc;
+					throw;
 				}
 
 				// Completed, report totals and return the exit code
@@ -252,9 +252,9 @@ namespace BRABEVIO.Process.StepRunners
 
                 return intFinalReturnCode;
 			}
-			catch (Exception exc)
+			catch (Exception)
 			{
-				throw exc;
+				throw;
 			}
 		}
 
@@ -321,7 +321,6 @@ namespace BRABEVIO.Process.StepRunners
 				catch (Exception exc)
 				{
                     BRABEVIOTrace.WriteEntry(TraceLevel.Error, "Unable to remove existing output file '" + strOutputFilename + "': " + exc.Message);
-                    BRABEVIOTrace.SectionEnd("ScanProcessor::Consolidate");
 					this.WriteMessage(MessageType.Error, "Unable to remove existing output file '" + strOutputFilename + "': " + exc.Message);
 				}
 			}
@@ -636,8 +635,6 @@ namespace BRABEVIO.Process.StepRunners
 						this.WriteMessage("Consolidation completed with warnings. " + totalCountRecords.ToString() + " records from " + totalCountFiles.ToString() + " files.");
 					}
 				}
-
-				BRABEVIOTrace.SectionEnd("ScanProcessor::Consolidate");
 			}
 			catch (Exception exc)
 			{

@@ -89,8 +89,8 @@ namespace BRABEVIO.Process.StepRunners
 
 				// get all files from this folder and populate array of names
 				FileInfo[] files = dir.GetFiles();
-				// When the folder holds no files, FolderFilenames keeps its earlier value, which
-				// is null on a first load and the previous list on a later Refresh.
+				// When the folder holds no files, FolderFilenames is null.
+				this.folderFileNames = null;
 				if (files != null && files.Length > 0)
 				{
 					this.folderFileNames = new string[files.Length];
@@ -159,8 +159,8 @@ namespace BRABEVIO.Process.StepRunners
 		/// </summary>
 		public void Refresh(string folderNameProcess)
 		{
-			// Items already in the collection are kept, so calling Refresh twice adds each
-			// subfolder a second time.
+			// The collection is rebuilt from the subfolders on disk.
+			this.Clear();
 			DirectoryInfo dir = new DirectoryInfo(folderNameProcess);
 
 			ServerFolder sf;

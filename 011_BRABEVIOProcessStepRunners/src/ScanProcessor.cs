@@ -156,9 +156,9 @@ namespace BRABEVIO.Process.StepRunners
 				}
 
 			}
-			catch(Exception exc1)
+			catch(Exception)
 			{
-				throw exc1;
+				throw;
 			}
 
 			//cleans subfolders
@@ -207,9 +207,9 @@ namespace BRABEVIO.Process.StepRunners
 					}
 				}  
 			}
-			catch(Exception exc1)
+			catch(Exception)
 			{
-				throw exc1;
+				throw;
 			}
 
 			WriteMessage("");
@@ -286,7 +286,6 @@ namespace BRABEVIO.Process.StepRunners
 				catch(Exception exc1)
 				{
 					BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Unable to remove existing output file '" + outputFilename + "': " + exc1.Message);
-					BRABEVIOTrace.SectionEnd("ScanProcessor::Consolidate");
 					WriteMessage(JobLoggerSupport.MessageType.Progress, "Unable to remove existing output file '" + outputFilename + "': " + exc1.Message);
 				}
 			}
@@ -598,8 +597,6 @@ namespace BRABEVIO.Process.StepRunners
 					BRABEVIOTrace.WriteEntry("Consolidation completed with warnings. " + totalLines.ToString() + " records from " + totalFiles.ToString() + " files.");
 					WriteMessage("Consolidation completed with warnings. " + totalLines.ToString() + " records from " + totalFiles.ToString() + " files.");
 				}
-
-				BRABEVIOTrace.SectionEnd("ScanProcessor::Consolidate");
 	
 			}
 			catch(Exception exc1)

@@ -97,8 +97,8 @@ namespace BRABEVIO.Process.StepRunners
 
 				//Retrieve folder information 
 				FileInfo[] fileInfoArray = serverDI.GetFiles();
-				// For an empty folder this leaves FolderFilenames unchanged, null on first use. A
-				// refresh after the folder empties therefore keeps the stale list from before.
+				// For an empty folder FolderFilenames is null.
+				folderFileNames = null;
 				if(fileInfoArray != null && fileInfoArray.Length > 0)
 				{
 					folderFileNames = new string[fileInfoArray.Length];

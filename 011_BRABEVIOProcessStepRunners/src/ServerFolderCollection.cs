@@ -45,11 +45,11 @@ namespace BRABEVIO.Process.StepRunners
             // A missing folder makes GetDirectories throw outside the try, so the exception
             // reaches the caller.
             DirectoryInfo d = new DirectoryInfo(folderNameProcess);
+            // The collection is rebuilt from the subfolders on disk.
+            this.Clear();
             //Each folder in the process folders is a server folder name.
             foreach (FileSystemInfo fi in d.GetDirectories())
             {
-                // Entries are added to what the collection already holds; nothing is cleared
-                // first.
                 ServerFolder serverFolder;
                 try
                 {
