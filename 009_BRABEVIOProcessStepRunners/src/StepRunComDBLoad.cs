@@ -448,9 +448,12 @@ namespace BRABEVIO.Process.StepRunners
 			}
 			finally
 			{
-				// LoadGroupEnd runs on every path through the try block, including when
-				// LoadGroupBegin returned false.
-				instanceCBSLoad.LoadGroupEnd();
+				// LoadGroupEnd runs on every path through the try block that created the loader,
+				// including when LoadGroupBegin returned false.
+				if (instanceCBSLoad != null)
+				{
+					instanceCBSLoad.LoadGroupEnd();
+				}
 
 				// This also releases the connection and settings objects, so the step holds no COM
 				// objects once Execute returns.
