@@ -179,8 +179,11 @@ namespace BRABEVIO.Process.JobRunner
 			// The collection reference is shared, so the copy and the original see the same
 			// external file list.
 			jsi.ExternalFiles = externalFiles;
+			jsi.JobLogShowStepOutput = this.JobLogShowStepOutput;
+			jsi.JobLogShowStepParameters = this.JobLogShowStepParameters;
 			// The parameter collection is shared, not copied.
 			jsi.Parameters = this.Parameters;
+			jsi.ProcessPriorityClass = this.ProcessPriorityClass;
 			jsi.ProgramName = this.ProgramName;
 			jsi.ProgramType = this.ProgramType;
             jsi.StepType = this.StepType;
@@ -408,6 +411,8 @@ namespace BRABEVIO.Process.JobRunner
 			pi.Active = this.Active;
 			pi.BuildProcessFolder = this.BuildProcessFolder;
 			pi.Description = this.Description;
+			pi.JobLogShowStepOutput = this.JobLogShowStepOutput;
+			pi.JobLogShowStepParameters = this.JobLogShowStepParameters;
 			pi.Name = this.Name;
 			// The default item and step collections are shared by reference, so adding or removing
 			// steps on the copy also changes the original.
