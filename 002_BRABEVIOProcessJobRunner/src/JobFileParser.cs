@@ -168,10 +168,12 @@ namespace BRABEVIO.Process.JobRunner
 						jobList.SmtpSendJobLog = ExtendedBool.False;
 				}
 
-				// Every child of Jobs becomes a JobItem, including comments and whitespace nodes
-				// if the document keeps them.
+				// Every element child of Jobs becomes a JobItem; comments and other nodes are
+				// skipped.
 				foreach (XmlNode xn in jobs)
 				{
+					if (xn.NodeType != XmlNodeType.Element)
+						continue;
 					JobItem ji = new JobItem();
 					ParseJob( xn, ji);
 					jobList.Add(ji);
@@ -465,6 +467,9 @@ namespace BRABEVIO.Process.JobRunner
 			{
 				foreach (XmlNode xn in stepsNode.ChildNodes)
 				{
+					// Comments and other non-element nodes are no steps.
+					if (xn.NodeType != XmlNodeType.Element)
+						continue;
 					string programName = GetAttributeValue(xn.Attributes["programName"]);
 					string programType = GetAttributeValue(xn.Attributes["programType"]);
 
@@ -587,9 +592,9 @@ namespace BRABEVIO.Process.JobRunner
 					{
 						ParseGenerateExternalFile(xn, jobStep.ExternalFiles);
 					}
-					else
+					else if (xn.NodeType != XmlNodeType.Comment)
 					{
-						// Any other child node, a comment included, aborts the whole parse.
+						// Any other child node except a comment aborts the whole parse.
 						throw new Exception("Unexpected step subnode: "+xn.Name);
 					}
 				}

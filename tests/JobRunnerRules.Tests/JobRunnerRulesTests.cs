@@ -147,6 +147,19 @@ namespace BRABEVIO.Process.JobRunnerRules.Tests
 		}
 
 		[Fact]
+		public void CommentsInTheJobFileAreSkipped()
+		{
+			using (InstallTree tree = new InstallTree())
+			{
+				WriteJob(tree, "Notes", "<!-- nightly --><Job id='Notes'><Process id='P'><Steps><!-- first -->" +
+					"<Step id='Clean' " + Clean + "><!-- a month --><Parameters DaysToRetainFiles='30' /></Step></Steps></Process></Job>");
+				RunResult run = tree.Run("Notes");
+				Assert.True(run.ExitCode == 0, run.ToString());
+				Assert.Contains("Step Clean", run.Output);
+			}
+		}
+
+		[Fact]
 		public void InactiveJobsProcessesAndStepsDoNotRun()
 		{
 			using (InstallTree tree = new InstallTree())
