@@ -664,7 +664,15 @@ namespace BRABEVIO.Process.JobRunner
 			XmlDocument jobDoc = new XmlDocument();
 			// Load drives the validating reader, so the handler has collected every error by the
 			// time it returns.
-			jobDoc.Load(xvr);
+			try
+			{
+				jobDoc.Load(xvr);
+			}
+			finally
+			{
+				// Closing the validating reader also closes the job file.
+				xvr.Close();
+			}
 
 			// Jobs are parsed before the validity check, so parse exceptions from an invalid file
 			// can surface before the collected validation errors.

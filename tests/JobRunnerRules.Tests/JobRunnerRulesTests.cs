@@ -159,6 +159,24 @@ namespace BRABEVIO.Process.JobRunnerRules.Tests
 			}
 		}
 
+		/// <summary>The parser closes the job file, so a step may replace it with a newer copy</summary>
+		[Fact]
+		public void AStepCanReplaceItsOwnJobFile()
+		{
+			using (InstallTree tree = new InstallTree())
+			{
+				string jobFile = Path.Combine(tree.Root, "JobFiles", "Refresh.xml");
+				WriteJob(tree, "Refresh", "<Job id='Refresh'>" + Process("P", "<Step id='Copy' type='Process' programType='net' programName='FileTransfer'>" +
+					"<Parameters type='windows' /><Parameters from='%ProcessFolder%\\new.xml' to='%BRABEVIOInstallLocation%\\JobFiles\\Refresh.xml' overwrite='true' /></Step>") + "</Job>");
+				Directory.CreateDirectory(Path.Combine(tree.ProcessFolder, "P"));
+				File.WriteAllText(Path.Combine(tree.ProcessFolder, "P", "new.xml"), "<Jobs />");
+
+				RunResult run = tree.Run("Refresh");
+				Assert.True(run.ExitCode == 0, run.ToString());
+				Assert.Equal("<Jobs />", File.ReadAllText(jobFile));
+			}
+		}
+
 		[Fact]
 		public void InactiveJobsProcessesAndStepsDoNotRun()
 		{
