@@ -572,9 +572,8 @@ namespace BRABEVIO.Process.JobRunner
 				jobStep.StepType = JobStepItem.JobStepType.PROCESS;
 			}
 			string programType = GetAttributeValue(stepNode.Attributes["programType"]);
-			// A missing programType becomes an empty string, not net, because the value is never
-			// null.
-			if (programType==null)
+			// A missing programType gives net.
+			if (programType==null || programType.Length==0)
 				jobStep.ProgramType="net";
 			else
 				jobStep.ProgramType = programType.ToLower();
