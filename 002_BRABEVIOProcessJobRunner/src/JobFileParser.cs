@@ -107,6 +107,7 @@ namespace BRABEVIO.Process.JobRunner
 					}
 					BRABEVIO.ProcessCommon.Trace.BRABEVIOTrace.SectionEnd("Processes");
 				}
+				BRABEVIO.ProcessCommon.Trace.BRABEVIOTrace.SectionEnd("JobParserResults");
 			}
 		}
 		#endregion //Trace Methods
@@ -298,9 +299,11 @@ namespace BRABEVIO.Process.JobRunner
 					string parameterName = null;
 					string val = null;
 					// Every attribute other than programName on a child adds one default, e.g.
-					// programName="A" x="1" y="2" adds A.x=1 and A.y=2.
+					// programName="A" x="1" y="2" adds A.x=1 and A.y=2, in any attribute order.
 					if (xn.Attributes!=null)
 					{
+						if (xn.Attributes["programName"]!=null)
+							programName = xn.Attributes["programName"].Value;
 						foreach (XmlAttribute xAttr in xn.Attributes)
 						{
 							if (xAttr.Name=="programName")
@@ -311,11 +314,8 @@ namespace BRABEVIO.Process.JobRunner
 							{
 								parameterName = xAttr.Name;
 								val = xAttr.Value;
-							}
-							// If programName comes after a parameter attribute, that parameter is
-							// added with a null program name and later ones with the name.
-							if (parameterName!=null && val!=null)
 								defaultList.Add(new DefaultItem(programName,parameterName,val));
+							}
 						}
 					}
 				}
