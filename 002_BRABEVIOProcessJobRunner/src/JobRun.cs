@@ -1161,7 +1161,7 @@ namespace BRABEVIO.Process.JobRunner
 									{
 										// Only a type whose direct base type is named
 										// "JobStepRunner" is picked, and the first such type wins.
-										if (assemblyTypes[item].BaseType.Name == "JobStepRunner")
+										if (assemblyTypes[item].BaseType != null && assemblyTypes[item].BaseType.Name == "JobStepRunner")
 										{
 											try
 											{

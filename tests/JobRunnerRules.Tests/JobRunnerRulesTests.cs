@@ -3,11 +3,41 @@ using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml;
+using BRABEVIO.Process.Interfaces;
 using BRABEVIO.Process.Tests;
 using Xunit;
 
 namespace BRABEVIO.Process.JobRunnerRules.Tests
 {
+	/// <summary>An interface of the step assembly below, which JobRun passes over when it looks for the runner</summary>
+	public interface IRulesGreeting
+	{
+		string Greeting { get; }
+	}
+
+	/// <summary>The step runner of this assembly, deployed into JobLibrary by the tests as StepRunRules.dll</summary>
+	public class RulesStepRunner : JobStepRunner, IRulesGreeting
+	{
+		public string Greeting
+		{
+			get { return "Hello from the rules step"; }
+		}
+
+		public override void Initialize(ParameterItems configurationParameters)
+		{
+		}
+
+		public override int Execute(ParameterItems stepParameters)
+		{
+			OnMessage(new JobStepMsgEventArgs(Greeting));
+			return 0;
+		}
+
+		public override void Dispose()
+		{
+		}
+	}
+
 	/// <summary>The JobRunner rules, each checked on a job file run through the built JobRunner.exe</summary>
 	public class JobRunnerRulesTests
 	{
@@ -174,6 +204,20 @@ namespace BRABEVIO.Process.JobRunnerRules.Tests
 				RunResult run = tree.Run("Refresh");
 				Assert.True(run.ExitCode == 0, run.ToString());
 				Assert.Equal("<Jobs />", File.ReadAllText(jobFile));
+			}
+		}
+
+		/// <summary>A step assembly may define interfaces beside its runner</summary>
+		[Fact]
+		public void AStepAssemblyWithAnInterfaceRuns()
+		{
+			using (InstallTree tree = new InstallTree())
+			{
+				File.Copy(typeof(RulesStepRunner).Assembly.Location, Path.Combine(tree.JobLibrary, "StepRunRules.dll"));
+				WriteJob(tree, "Own", "<Job id='Own'>" + Process("P", "<Step id='Greet' type='Process' programType='net' programName='Rules' />") + "</Job>");
+				RunResult run = tree.Run("Own");
+				Assert.True(run.ExitCode == 0, run.ToString());
+				Assert.Contains("Hello from the rules step", tree.JobLog("Own"));
 			}
 		}
 
