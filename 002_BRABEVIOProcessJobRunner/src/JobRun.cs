@@ -990,26 +990,29 @@ namespace BRABEVIO.Process.JobRunner
 									BRABEVIOTrace.WriteEntry("There are no external files to generate");
 								}
 
-								foreach (ExternalFileGenerator ext in stepItem.ExternalFiles)
+								if (stepItem.ExternalFiles != null)
 								{
-									ext.Filename =  MacroExpander.ExpandMacroString(ext.Filename);
-									ext.FileContents = MacroExpander.ExpandMacroString(ext.FileContents);
-
-									// The name has already been expanded, so a macro can supply
-									// the folder. A bare name such as "in.txt" is placed in the
-									// step folder.
-									if (Path.GetDirectoryName(ext.Filename) == string.Empty)
+									foreach (ExternalFileGenerator ext in stepItem.ExternalFiles)
 									{
-										ext.Filename = Path.Combine(stepFolderName,ext.Filename);
+										ext.Filename =  MacroExpander.ExpandMacroString(ext.Filename);
+										ext.FileContents = MacroExpander.ExpandMacroString(ext.FileContents);
+
+										// The name has already been expanded, so a macro can supply
+										// the folder. A bare name such as "in.txt" is placed in the
+										// step folder.
+										if (Path.GetDirectoryName(ext.Filename) == string.Empty)
+										{
+											ext.Filename = Path.Combine(stepFolderName,ext.Filename);
+										}
+
+										BRABEVIOTrace.WriteEntry("Generating external file {0}",ext.Filename);
+
+										JobLogger.JobLogger.WriteEntry(JobLoggerSupport.MessageType.Info, "Generating external file '{0}'...", ext.Filename);
+
+										ext.GenerateFile();
+
+										BRABEVIOTrace.WriteEntry("Generating external file {0} completed",ext.Filename);
 									}
-
-									BRABEVIOTrace.WriteEntry("Generating external file {0}",ext.Filename);
-
-									JobLogger.JobLogger.WriteEntry(JobLoggerSupport.MessageType.Info, "Generating external file '{0}'...", ext.Filename);
-
-									ext.GenerateFile();
-
-									BRABEVIOTrace.WriteEntry("Generating external file {0} completed",ext.Filename);
 								}
 
 								JobStepRunner stepRunnerToUse = null;
@@ -1252,9 +1255,12 @@ namespace BRABEVIO.Process.JobRunner
 								BRABEVIOTrace.WriteEntry("Removing external files...");
 								// Generated files are removed whether the step succeeded, returned
 								// a failure or threw.
-								foreach (ExternalFileGenerator ext in stepItem.ExternalFiles)
+								if (stepItem.ExternalFiles != null)
 								{
-									ext.RemoveFile();
+									foreach (ExternalFileGenerator ext in stepItem.ExternalFiles)
+									{
+										ext.RemoveFile();
+									}
 								}
 
 								stepStartArgs.TimeEnd = System.DateTime.Now;
