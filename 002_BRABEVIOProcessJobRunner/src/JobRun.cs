@@ -899,9 +899,12 @@ namespace BRABEVIO.Process.JobRunner
 
 							stepArgs.Add(new ParameterItem("joblogShowStepOutput","false"));
 
-							// At step level, NotSet counts as enabled.
+							// The step, else the process, else the job decides; NotSet at every level
+							// counts as enabled.
 							if (stepItem.JobLogShowStepOutput == ExtendedBool.True
-								|| stepItem.JobLogShowStepOutput == ExtendedBool.NotSet)
+								|| (stepItem.JobLogShowStepOutput == ExtendedBool.NotSet
+									&& process.JobLogShowStepOutput == ExtendedBool.NotSet
+									&& job.JobLogShowStepOutput == ExtendedBool.NotSet))
 							{
 								BRABEVIOTrace.WriteEntry("joblogShowStepOutput is enabled (step level)");
 								stepArgs.Add(new ParameterItem("joblogShowStepOutput","true"));
@@ -923,7 +926,9 @@ namespace BRABEVIO.Process.JobRunner
 							stepArgs.Add(new ParameterItem("joblogShowStepParameters","false"));
 
 							if (stepItem.JobLogShowStepParameters == ExtendedBool.True
-								|| stepItem.JobLogShowStepParameters == ExtendedBool.NotSet)
+								|| (stepItem.JobLogShowStepParameters == ExtendedBool.NotSet
+									&& process.JobLogShowStepParameters == ExtendedBool.NotSet
+									&& job.JobLogShowStepParameters == ExtendedBool.NotSet))
 							{
 								BRABEVIOTrace.WriteEntry("joblogShowStepParameters is enabled (step level)");
 								stepArgs.Add(new ParameterItem("joblogShowStepParameters","true"));
