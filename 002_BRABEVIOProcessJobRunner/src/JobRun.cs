@@ -406,6 +406,8 @@ namespace BRABEVIO.Process.JobRunner
 			{
 				BRABEVIOTrace.WriteEntry("Job is not active");
 				BRABEVIOTrace.SectionEnd("RunJob");
+				jobStartArgs.TimeEnd = DateTime.Now;
+				OnJobEnd(jobStartArgs);
 				return;
 			}
 
