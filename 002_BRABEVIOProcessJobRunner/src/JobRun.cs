@@ -1184,10 +1184,13 @@ namespace BRABEVIO.Process.JobRunner
 											catch (Exception creatInstExcep)
 											{
 												// Activator wraps constructor exceptions, so the
-												// inner exception carries the actual cause.
-												BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Unable to create instance of " + assemblyTypes[item].FullName + ": " + creatInstExcep.InnerException.Message);
+												// inner exception carries the actual cause; other
+												// failures, such as a missing parameterless
+												// constructor, have none.
+												Exception cause = creatInstExcep.InnerException != null ? creatInstExcep.InnerException : creatInstExcep;
+												BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Unable to create instance of " + assemblyTypes[item].FullName + ": " + cause.Message);
 												
-												throw new Exception("Unable to create instance of " + assemblyTypes[item].FullName + ": " + creatInstExcep.InnerException.Message);
+												throw new Exception("Unable to create instance of " + assemblyTypes[item].FullName + ": " + cause.Message);
 											}
 										}
 									}
