@@ -105,9 +105,9 @@ namespace BRABEVIO.Process.JobRunner
         {
             get
             {
-                // Each read returns a new ProcessItem. Changes made through this property's result
-                // never reach the stored process.
-                return (ProcessItem) this.processValue.Clone();
+                // Each read returns a new ProcessItem, or null when none was given. Changes made
+                // through this property's result never reach the stored process.
+                return this.processValue == null ? null : (ProcessItem) this.processValue.Clone();
             }
         }
 
@@ -252,8 +252,9 @@ namespace BRABEVIO.Process.JobRunner
         {
             get
             {
-                // Each read returns a new JobStepItem built by JobStepItem.Clone.
-                return (JobStepItem) this.jobStepValue.Clone();
+                // Each read returns a new JobStepItem built by JobStepItem.Clone, or null when none
+                // was given.
+                return this.jobStepValue == null ? null : (JobStepItem) this.jobStepValue.Clone();
             }
         }
 
