@@ -24,14 +24,18 @@
 #define ERROR_INTERNET_INTERNAL_ERROR 12004
 #define ERROR_INTERNET_NAME_NOT_RESOLVED 12007
 #define ERROR_INTERNET_LOGIN_FAILURE 12015
+#define ERROR_INTERNET_INCORRECT_HANDLE_TYPE 12018
 #define ERROR_INTERNET_CANNOT_CONNECT 12029
+#define ERROR_HTTP_HEADER_NOT_FOUND 12150
 #define INTERNET_OPEN_TYPE_DIRECT 1
 #define INTERNET_OPEN_TYPE_PROXY 3
 #define INTERNET_SERVICE_HTTP 3
 #define INTERNET_FLAG_PASSIVE 0x08000000
 #define FTP_TRANSFER_TYPE_ASCII 1
+#define HTTP_QUERY_STATUS_CODE 19
+#define HTTP_QUERY_FLAG_NUMBER 0x20000000
 
-enum { SESSION = 1, CONNECTION, FILEHANDLE };
+enum { SESSION = 1, CONNECTION, FILEHANDLE, HTTPCONNECTION, REQUEST };
 
 typedef struct Handle
 {
@@ -43,6 +47,10 @@ typedef struct Handle
 	char cwd[2048];				/* FTP current directory */
 	CURL *curl;
 	char error[CURL_ERROR_SIZE];
+	struct Handle *connection;	/* request: its HTTP connection, whose libcurl handle sends it */
+	char *url;					/* request: URL of the object */
+	FILE *body;					/* request: what the server sent, for InternetReadFile */
+	long status;				/* request: HTTP status code */
 } Handle;
 
 /* The last server response (the whole last FTP reply, or the HTTP status line) of this thread */
@@ -141,10 +149,13 @@ static int Perform(Handle *c)
 	return 0;
 }
 
+/* As in wininet, an Ftp call refuses an HTTP connection and an Http call an FTP one */
 static Handle *Check(void *h, int kind)
 {
-	if (h == NULL || ((Handle *) h)->kind != kind)
+	if (h == NULL || ((Handle *) h)->kind < SESSION || ((Handle *) h)->kind > REQUEST)
 		return errno = ERROR_INVALID_HANDLE, NULL;
+	if (((Handle *) h)->kind != kind)
+		return errno = ERROR_INTERNET_INCORRECT_HANDLE_TYPE, NULL;
 	return h;
 }
 
@@ -176,8 +187,8 @@ void *InternetConnect(void *session, const char *server, unsigned int port, cons
 	if (s == NULL || server == NULL)
 		return NULL;
 	Handle *c = calloc(1, sizeof(Handle));
-	c->kind = CONNECTION;
 	c->http = service == INTERNET_SERVICE_HTTP;
+	c->kind = c->http ? HTTPCONNECTION : CONNECTION;
 	if (port)
 		snprintf(c->base, sizeof c->base, "%s://%s:%u", c->http ? "http" : "ftp", server, port);
 	else
@@ -209,11 +220,13 @@ void *InternetConnect(void *session, const char *server, unsigned int port, cons
 int InternetCloseHandle(void *handle)
 {
 	Handle *h = handle;
-	if (h == NULL || h->kind < SESSION || h->kind > FILEHANDLE)
+	if (h == NULL || h->kind < SESSION || h->kind > REQUEST)
 		return errno = ERROR_INVALID_HANDLE, 0;
 	if (h->curl)
 		curl_easy_cleanup(h->curl);
-	free(h->user), free(h->password), free(h->proxy), free(h->bypass);
+	if (h->body)
+		fclose(h->body);
+	free(h->user), free(h->password), free(h->proxy), free(h->bypass), free(h->url);
 	h->kind = 0;
 	free(h);
 	return 1;
@@ -343,6 +356,65 @@ int FtpSetCurrentDirectory(void *connection, const char *directory)
 	return 1;
 }
 
+/* A GET request on an HTTP connection; HttpSendRequest sends it */
+void *HttpOpenRequest(void *connection, const char *verb, const char *objectName, const char *version, const char *referrer, const char **acceptTypes, unsigned int flags, unsigned int context)
+{
+	Handle *c = Check(connection, HTTPCONNECTION);
+	if (c == NULL)
+		return NULL;
+	Handle *r = calloc(1, sizeof(Handle));
+	r->kind = REQUEST;
+	r->connection = c;
+	r->url = malloc(4096);
+	Url(c, objectName ? objectName : "/", 0, r->url, 4096);
+	return errno = 0, r;
+}
+
+/* Succeeds whatever the status, as wininet's does (HttpQueryInfo gives it); keeps the body */
+int HttpSendRequest(void *request, const char *headers, unsigned int headersLength, void *optional, unsigned int optionalLength)
+{
+	Handle *r = Check(request, REQUEST);
+	if (r == NULL)
+		return 0;
+	Handle *c = r->connection;
+	if (r->body)
+		fclose(r->body);
+	r->body = tmpfile();
+	if (r->body == NULL)
+		return errno = ERROR_WRITE_FAULT, 0;
+	Prepare(c, r->url);
+	curl_easy_setopt(c->curl, CURLOPT_FAILONERROR, 0L);
+	curl_easy_setopt(c->curl, CURLOPT_WRITEFUNCTION, fwrite);
+	curl_easy_setopt(c->curl, CURLOPT_WRITEDATA, r->body);
+	int ok = Perform(c), error = errno;
+	curl_easy_getinfo(c->curl, CURLINFO_RESPONSE_CODE, &r->status);
+	rewind(r->body);
+	return errno = error, ok;
+}
+
+/* Answers only the status code as a number */
+int HttpQueryInfo(void *request, unsigned int infoLevel, unsigned int *buffer, unsigned int *length, unsigned int *index)
+{
+	Handle *r = Check(request, REQUEST);
+	if (r == NULL)
+		return 0;
+	if (infoLevel != (HTTP_QUERY_STATUS_CODE | HTTP_QUERY_FLAG_NUMBER) || *length < sizeof *buffer)
+		return errno = ERROR_HTTP_HEADER_NOT_FOUND, 0;
+	*buffer = (unsigned int) r->status;
+	*length = sizeof *buffer;
+	return errno = 0, 1;
+}
+
+/* Reads on through the body of a sent request; 0 bytes read means its end */
+int InternetReadFile(void *file, void *buffer, unsigned int toRead, unsigned int *read)
+{
+	Handle *r = Check(file, REQUEST);
+	if (r == NULL)
+		return 0;
+	*read = r->body ? fread(buffer, 1, toRead, r->body) : 0;
+	return errno = 0, 1;
+}
+
 /* Kernel32 FormatMessage (FORMAT_MESSAGE_FROM_SYSTEM): the text of the codes set above */
 int FormatMessage(int flags, void *source, int messageId, int languageId, char *buffer, int size, void *arguments)
 {
@@ -357,7 +429,9 @@ int FormatMessage(int flags, void *source, int messageId, int languageId, char *
 		{ ERROR_INTERNET_INTERNAL_ERROR, "An internal error occurred." },
 		{ ERROR_INTERNET_NAME_NOT_RESOLVED, "The server name or address could not be resolved." },
 		{ ERROR_INTERNET_LOGIN_FAILURE, "The login attempt failed." },
+		{ ERROR_INTERNET_INCORRECT_HANDLE_TYPE, "The type of handle supplied is incorrect for this operation." },
 		{ ERROR_INTERNET_CANNOT_CONNECT, "A connection with the server could not be established." },
+		{ ERROR_HTTP_HEADER_NOT_FOUND, "The requested header could not be located." },
 	};
 	for (size_t i = 0; i < sizeof messages / sizeof messages[0]; i++)
 		if (messages[i].id == messageId)

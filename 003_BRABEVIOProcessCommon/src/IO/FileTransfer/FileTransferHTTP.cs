@@ -122,6 +122,12 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 			///	<remarks>use passive semantics</remarks>
 			public const uint INTERNET_FLAG_PASSIVE								= 0x08000000 ;
 
+			///	<summary>HttpQueryInfo info level: the status code of the response</summary>
+			public const uint HTTP_QUERY_STATUS_CODE							= 19 ;
+
+			///	<summary>HttpQueryInfo modifier: return the value as a 32-bit number</summary>
+			public const uint HTTP_QUERY_FLAG_NUMBER							= 0x20000000 ;
+
 
 			///	<summary>For operation on remote files, create a corresponding local file</summary>
 			///	<param name="hConnect">Internet handle to FTP session</param>
@@ -155,6 +161,58 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 				string			lpszNewRemoteFile ,
 				ulong			dwFlags ,
 				ulong			dwContext ) ;
+
+			///	<summary>Creates an HTTP request handle</summary>
+			///	<param name="hConnect">Internet handle to HTTP session</param>
+			///	<param name="lpszVerb">verb to use in the request, e.g. "GET"</param>
+			///	<param name="lpszObjectName">name of the target object of the verb, e.g. a file's path on the server</param>
+			///	<param name="lpszVersion">HTTP version, null = HTTP/1.1</param>
+			///	<param name="lpszReferrer">URL of the document the object came from, null = none</param>
+			///	<param name="lplpszAcceptTypes">media types accepted, IntPtr.Zero = no Accept header</param>
+			///	<param name="dwFlags">Internet options (INTERNET_FLAG_XXX)</param>
+			///	<param name="dwContext">Application-defined context value</param>
+			///	<returns>request handle, IntPtr.Zero = error - call GetLastError</returns>
+			[DllImport ( "wininet.dll" , SetLastError=true , CharSet=CharSet.Auto )]
+			public static extern IntPtr HttpOpenRequest (
+				IntPtr		hConnect , 
+				string		lpszVerb , 
+				string		lpszObjectName , 
+				string		lpszVersion , 
+				string		lpszReferrer , 
+				IntPtr		lplpszAcceptTypes , 
+				uint		dwFlags , 
+				uint		dwContext ) ;
+
+			///	<summary>Sends a request to the HTTP server</summary>
+			///	<returns>true = sent and answered (whatever the status), false, call GetLastError</returns>
+			[return: MarshalAs(UnmanagedType.Bool)]
+			[DllImport ( "wininet.dll" , SetLastError=true , CharSet=CharSet.Auto )]
+			public static extern bool HttpSendRequest (
+				IntPtr		hRequest , 
+				string		lpszHeaders , 
+				uint		dwHeadersLength , 
+				IntPtr		lpOptional , 
+				uint		dwOptionalLength ) ;
+
+			///	<summary>Retrieves header information of a request, here the status code as a number</summary>
+			[return: MarshalAs(UnmanagedType.Bool)]
+			[DllImport ( "wininet.dll" , SetLastError=true , CharSet=CharSet.Auto )]
+			public static extern bool HttpQueryInfo (
+				IntPtr		hRequest , 
+				uint		dwInfoLevel , 
+				ref uint	lpBuffer , 
+				ref uint	lpdwBufferLength , 
+				ref uint	lpdwIndex ) ;
+
+			///	<summary>Reads data from a request handle</summary>
+			///	<returns>true = success (0 bytes read at the end of the data), false, call GetLastError</returns>
+			[return: MarshalAs(UnmanagedType.Bool)]
+			[DllImport ( "wininet.dll" , SetLastError=true )]
+			public static extern bool InternetReadFile (
+				IntPtr		hFile , 
+				[Out] byte []	lpBuffer , 
+				uint		dwNumberOfBytesToRead , 
+				out uint	lpdwNumberOfBytesRead ) ;
 
 			///	<summary>Closes a single Internet handle</summary>
 			///	<param name="hInternet">Internet handle</param>
@@ -493,7 +551,7 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 			if ( this.handleConnection == IntPtr.Zero ) 
 				throw new ArgumentException ( "The connection has not been opened" ) ;
 
-			// Only null is rejected here. Empty names are passed on to FtpGetFile.
+			// Only null is rejected here. Empty names are passed on to HttpOpenRequest.
 			if ( filenameFrom == null ) 
 				throw new ArgumentException ( "The filenameFrom was not specified." ) ;
 
@@ -511,20 +569,37 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 				else
 					transferType = Win32API.FTP_TRANSFER_TYPE_BINARY ;
 
-				// overwrite is negated because FtpGetFile takes fFailIfExists. On failure the
-				// Win32 text is read first and still reflects FtpGetFile, because the calls made
-				// in between are declared without SetLastError.
-				if ( ! Win32API.FtpGetFile ( 
-					this.handleConnection ,
-					filenameFrom ,
-					filenameTo ,
-					! overwrite ,
-					Win32API.FILE_ATTRIBUTE_NORMAL ,
-					transferType ,
-					0 ) ) 
+				// The connection is an HTTP one, which FtpGetFile refuses, so the file is requested
+				// with a GET. The transfer type is passed as the request's
+				// INTERNET_FLAG_TRANSFER_ASCII/BINARY flag, which has the same value.
+				IntPtr		request = Win32API.HttpOpenRequest ( this.handleConnection , "GET" , filenameFrom , null , null , IntPtr.Zero , transferType , 0 ) ;
+				try
 				{
-					// Exception - transfer failed.
-					throw new Exception ( "Unable to transfer file: " + Win32API.GetLastErrorMessage () + "\n" + Win32API.GetLastInternetMessage () ) ;
+					uint		status = 0 , size = 4 , index = 0 ;
+					// On failure the Win32 text is read first and still reflects the failed call,
+					// because the calls made in between are declared without SetLastError.
+					if ( request == IntPtr.Zero || ! Win32API.HttpSendRequest ( request , null , 0 , IntPtr.Zero , 0 ) 
+						|| ! Win32API.HttpQueryInfo ( request , Win32API.HTTP_QUERY_STATUS_CODE | Win32API.HTTP_QUERY_FLAG_NUMBER , ref status , ref size , ref index ) )
+						throw new Exception ( "Unable to transfer file: " + Win32API.GetLastErrorMessage () + "\n" + Win32API.GetLastInternetMessage () ) ;
+					if ( status != 200 )
+						throw new Exception ( "Unable to transfer file: HTTP status " + status ) ;
+					// Without overwrite an existing local file is not replaced (CreateNew throws).
+					using ( System.IO.FileStream file = new System.IO.FileStream ( filenameTo , overwrite ? System.IO.FileMode.Create : System.IO.FileMode.CreateNew ) )
+					{
+						byte []		buffer = new byte [ 8192 ] ;
+						uint		read ;
+						do
+						{
+							if ( ! Win32API.InternetReadFile ( request , buffer , (uint) buffer.Length , out read ) )
+								throw new Exception ( "Unable to transfer file: " + Win32API.GetLastErrorMessage () ) ;
+							file.Write ( buffer , 0 , (int) read ) ;
+						}
+						while ( read > 0 ) ;
+					}
+				}
+				finally
+				{
+					if ( request != IntPtr.Zero ) Win32API.InternetCloseHandle ( request ) ;
 				}
 			} 
 			catch ( Exception x ) 
