@@ -146,9 +146,9 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 				string		lpszRemoteFile , 
 				string		lpszNewFile , 
 				bool		fFailIfExists , 
-				ulong		dwFlagsAndAttributes , 
-				ulong		dwFlags , 
-				ulong 		dwContext ) ;
+				uint		dwFlagsAndAttributes , 
+				uint		dwFlags , 
+				uint 		dwContext ) ;
 
 			///	<param name="hConnect">Internet handle to FTP session</param>
 			///	<param name="lpszLocalFile">pointer to a null-terminated string that (optionally) contains the name of a local file to transfer</param>
@@ -159,8 +159,8 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 				IntPtr			hConnect , 
 				string			lpszLocalFile , 
 				string			lpszNewRemoteFile ,
-				ulong			dwFlags ,
-				ulong			dwContext ) ;
+				uint			dwFlags ,
+				uint			dwContext ) ;
 
 			///	<summary>Creates an HTTP request handle</summary>
 			///	<param name="hConnect">Internet handle to HTTP session</param>
@@ -278,10 +278,10 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 			[DllImport ( "wininet.dll" , SetLastError = true , CharSet=CharSet.Auto )]
 			public static extern IntPtr InternetOpen (
 				string			lpszAgent, 
-				ulong			dwAccessType, 
+				uint			dwAccessType, 
 				string			lpszProxyName, 
 				string			lpszProxyBypass, 
-				ulong			dwFlags ) ;
+				uint			dwFlags ) ;
 
 			///	<summary>Format a message for display</summary>
 			///	<param name="flags">flags specifies aspects of the formatting process</param> 
