@@ -292,20 +292,20 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 			// operations see the connection as not opened.
 			BRABEVIOTrace.SectionStart("FileTransferFTP CloseConnection");
 
+			//Close the connection if it was open, before the session it belongs to
+			if (handleConnection != IntPtr.Zero)
+			{
+				BRABEVIOTrace.WriteEntry("Closing connection handle");
+				Win32API.InternetCloseHandle(handleConnection);
+				handleConnection = IntPtr.Zero;
+			}
+
 			//Close the sesion if it was open
 			if (handleSession != IntPtr.Zero)
 			{
 				BRABEVIOTrace.WriteEntry("Closing session handle");
 				Win32API.InternetCloseHandle(handleSession);
 				handleSession = IntPtr.Zero;
-			}
-
-			//Close the connection if it was open
-			if (handleConnection != IntPtr.Zero)
-			{
-				BRABEVIOTrace.WriteEntry("Closing connection handle");
-				Win32API.InternetCloseHandle(handleConnection);
-				handleConnection = IntPtr.Zero;
 			}
 			BRABEVIOTrace.SectionEnd("FileTransferFTP CloseConnection");
 		}

@@ -513,6 +513,15 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 		public void CloseConnection ()
 		{
 			//
+			// close connection, before the session it belongs to
+			//
+			if ( this.handleConnection != IntPtr.Zero )
+			{
+				Win32API.InternetCloseHandle ( this.handleConnection ) ;
+				this.handleConnection = IntPtr.Zero ;
+			}
+
+			//
 			// close session
 			//
 			if ( this.handleSession != IntPtr.Zero ) 
@@ -523,15 +532,6 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 				// Zeroing the handle makes repeated CloseConnection calls harmless. OpenConnection
 				// and CopyFile also test this field to see whether a connection is open.
 				this.handleSession = IntPtr.Zero ;
-			}
-
-			//
-			// close connection
-			//
-			if ( this.handleConnection != IntPtr.Zero )
-			{
-				Win32API.InternetCloseHandle ( this.handleConnection ) ;
-				this.handleConnection = IntPtr.Zero ;
 			}
 		}
 
