@@ -242,9 +242,9 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 
 				if (handleSession == IntPtr.Zero)
 				{
-					BRABEVIOTrace.WriteEntry(TraceLevel.Error, "Unable to open Internet session: {0}", Win32API.GetLastInternetMessage());
+					BRABEVIOTrace.WriteEntry(TraceLevel.Error, "Unable to open Internet session: {0}", Win32API.GetLastErrorMessage());
 					BRABEVIOTrace.SectionEnd("FileTransferFTP OpenConnection");
-					throw new System.Exception("Unable to open Internet session: " + Win32API.GetLastInternetMessage());
+					throw new System.Exception("Unable to open Internet session: " + Win32API.GetLastErrorMessage());
 				}
 
 				// Build FTP flags, "passive mode" is optional

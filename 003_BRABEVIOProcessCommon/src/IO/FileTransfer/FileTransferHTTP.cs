@@ -473,7 +473,7 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 				this.handleSession = Win32API.InternetOpen ( "BRABEVIO" , openType , proxy , proxyBypass , 0 ) ;
 				// A zero handle means InternetOpen failed.
 				if ( this.handleSession == IntPtr.Zero )
-					throw new Exception ( "Unable to open Internet session: " + Win32API.GetLastInternetMessage () ) ;
+					throw new Exception ( "Unable to open Internet session: " + Win32API.GetLastErrorMessage () ) ;
 
 				//
 				// connect to server
