@@ -100,7 +100,7 @@ namespace BRABEVIO.Process.Tests
 		}
 
 		[Fact]
-		public void MovesServerFileToLocalFolder()
+		public void MovesServerFileToLocalFolderAndFailsWhenTheServerKeepsTheSource()
 		{
 			using (InstallTree tree = new InstallTree())
 			{
@@ -113,6 +113,13 @@ namespace BRABEVIO.Process.Tests
 				Assert.Equal("moved", File.ReadAllText(Path.Combine(dir, "in", "mv.txt")));
 				Assert.False(File.Exists(OnServer("mv.txt")));
 				Assert.DoesNotContain("Content-Length", run.Output);
+
+				File.WriteAllText(OnServer("kept.txt"), "kept");
+				RunResult kept = FileTransferJob.Run(tree, "R", "type='ftp' ServerName='127.0.0.1' UserId='reader' UserPassword='pass'",
+					"<Parameter from='kept.txt' to='%ProcessFolder%\\in\\' action='move'/>");
+				Assert.True(kept.Output.Contains("with return code 16"), kept + tree.JobLog("R"));
+				Assert.Contains("FTP Delete failed", tree.JobLog("R"));
+				Assert.True(File.Exists(OnServer("kept.txt")));
 			}
 		}
 

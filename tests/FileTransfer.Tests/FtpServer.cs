@@ -8,11 +8,14 @@ namespace BRABEVIO.Process.Tests
 {
 	/// <summary>
 	/// Debian's python3-pyftpdlib on 127.0.0.1:21 (the port FileTransferFTP uses) with user "user",
-	/// password "pass" and a folder of its own, started for the ftp tests and killed after them.
+	/// a read-only user "reader" (both with password "pass") and a folder of its own, started for
+	/// the ftp tests and killed after them.
 	/// </summary>
 	public class FtpServer : PythonServer
 	{
-		public FtpServer() : base("-m pyftpdlib -i 127.0.0.1 -p 21 -w -u user -P pass -d \"{0}\"", 21)
+		public FtpServer() : base("-c \"import sys; from pyftpdlib.authorizers import DummyAuthorizer; from pyftpdlib.handlers import FTPHandler; from pyftpdlib.servers import FTPServer; "
+			+ "a = DummyAuthorizer(); a.add_user('user', 'pass', sys.argv[1], perm='elradfmwMT'); a.add_user('reader', 'pass', sys.argv[1], perm='elr'); "
+			+ "FTPHandler.authorizer = a; FTPServer(('127.0.0.1', 21), FTPHandler).serve_forever()\" \"{0}\"", 21)
 		{
 		}
 	}

@@ -760,13 +760,13 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 					//Delete on FTP
 					if (Win32API.FtpDeleteFile(handleConnection, filenameFrom) == false)
 					{
-						// A failed remote delete is only traced. No exception follows, so the move
-						// returns normally with both the source and the new copy in place.
+						// A failed remote delete fails the move: the source is still on the server
+						// beside the new copy. The catch below ends the trace section.
 						string message = Win32API.GetLastErrorMessage();
 						string internetMessage = Win32API.GetLastInternetMessage();
 						BRABEVIOTrace.WriteEntry(TraceLevel.Error, "FTP Delete failed(1): {0}", message);
 						BRABEVIOTrace.WriteEntry(TraceLevel.Error, "FTP Delete failed(2): {0}", internetMessage);
-						BRABEVIOTrace.SectionEnd("FileTransferFTP MoveFile");
+						throw new System.Exception("FTP Delete failed: " + message + "\n" + internetMessage);
 					}
 				}
 				else
@@ -777,8 +777,8 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 			}
 			catch (Exception e)
 			{
-				// This is reached only after the transfer succeeded. A local File.Delete failure
-				// surfaces here while the destination copy already exists.
+				// This is reached only after the transfer succeeded. A failed local File.Delete or
+				// FTP delete surfaces here while the destination copy already exists.
 				BRABEVIOTrace.WriteEntry("Delete exception: {0}", e.Message);
 				BRABEVIOTrace.SectionEnd("FileTransferFTP MoveFile");
 				throw e;
