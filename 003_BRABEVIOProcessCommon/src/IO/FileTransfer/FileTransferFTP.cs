@@ -783,6 +783,7 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 				BRABEVIOTrace.SectionEnd("FileTransferFTP MoveFile");
 				throw e;
 			}
+			BRABEVIOTrace.SectionEnd("FileTransferFTP MoveFile");
 		}
 		#endregion
 
