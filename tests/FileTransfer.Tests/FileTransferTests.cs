@@ -56,7 +56,8 @@ namespace BRABEVIO.Process.Tests
 			{
 				string dir = FileTransferJob.Folder(tree, "a.txt");
 				string sets = "<Parameter from='%ProcessFolder%/none.txt' to='%ProcessFolder%/x.txt'/>"
-					+ "<Parameter from='%ProcessFolder%/a.txt' to='%ProcessFolder%/b.txt'/>";
+					+ "<Parameter from='%ProcessFolder%/a.txt' to='%ProcessFolder%/b.txt'/>"
+					+ "<Parameter from='%ProcessFolder%/none.txt' to='%ProcessFolder%/b.txt' action='move' overwrite='true'/>";
 				RunResult failed = FileTransferJob.Run(tree, "W", "type='windows'", sets);
 				Assert.True(failed.Output.Contains("with return code 16"), failed.ToString());
 				Assert.Contains("No files match FROM parameter", tree.JobLog("W"));
@@ -64,7 +65,7 @@ namespace BRABEVIO.Process.Tests
 
 				RunResult warned = FileTransferJob.Run(tree, "C", "type='windows' continueOnError='true'", sets);
 				Assert.True(warned.Output.Contains("with return code 8"), warned.ToString());
-				Assert.True(File.Exists(Path.Combine(dir, "b.txt")));
+				Assert.Equal("a.txt", File.ReadAllText(Path.Combine(dir, "b.txt")));
 			}
 		}
 	}

@@ -252,17 +252,27 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 				// FileTo will be the file name if the name is just a file name or it is a directory
 				string		fileNameTo = NormalizeToFileName ( filenameFrom , filenameTo ) ;
 
-				// The existing target is deleted first because File.Move on .NET Framework cannot
-				// overwrite. If the move then fails, the old target is already gone.
+				// File.Move on .NET Framework cannot overwrite, so an existing target is moved
+				// aside first, put back if the move fails and deleted once it has succeeded.
+				string		fileNameAside = null ;
 				if ( File.Exists ( fileNameTo ) )
 				{
 					if ( overwrite )
-						File.Delete ( fileNameTo ) ;
+						File.Move ( fileNameTo , fileNameAside = fileNameTo + "." + Guid.NewGuid ().ToString ( "N" ) ) ;
 					else
 						throw new IOException ( "File '" + fileNameTo + "' already exists" ) ;
 				}
 				// Only a single file moves. Unlike CopyFile, no wildcards are expanded.
-				File.Move ( filenameFrom , fileNameTo ) ;
+				try
+				{
+					File.Move ( filenameFrom , fileNameTo ) ;
+				}
+				catch
+				{
+					if ( fileNameAside != null ) File.Move ( fileNameAside , fileNameTo ) ;
+					throw ;
+				}
+				if ( fileNameAside != null ) File.Delete ( fileNameAside ) ;
 			}
 			catch ( Exception x )
 			{
