@@ -175,7 +175,7 @@ namespace BRABEVIO.ProcessCommon.MachineList
 						}
                                                 
 						// iterate over count (objects returned in each level)
-						int pIter = (int)pBuffer;
+						long pIter = (long)pBuffer;
 						// Entries sit back to back at the start of the buffer, each sizeOfStruct
 						// bytes apart, and their strings point into the same buffer.
 						for(int i=0; i < count; i++) 
