@@ -209,12 +209,17 @@ namespace BRABEVIO.ProcessCommon.MachineList
 					result = Win32API.WNetCloseEnum(handle);
 				} while(resourceStack.Count > 0);
     
-				// The buffer is freed only on normal completion. Any exception is swallowed,
-				// leaving a partial list and no error for the caller.
+				// The buffer is freed only on normal completion.
 				Marshal.FreeHGlobal(pBuffer);
 			}
 			catch
-			{}
+			{
+				// remove any names from the list because we are starting over
+				Clear();
+
+				// send error back to caller
+				throw;
+			}
 		}
 	}
 }

@@ -40,8 +40,7 @@ namespace BRABEVIO.ProcessCommon.MachineList
 
 				// refresh list
                 Console.Write("\t\tRefreshing list...");
-				// The ADSI list rethrows on failure, which ends the test. The Win32 list swallows
-				// errors and may print zero machines.
+				// Both lists rethrow on failure, which ends the test.
 				machlist.RefreshList();
 
                 // print list
