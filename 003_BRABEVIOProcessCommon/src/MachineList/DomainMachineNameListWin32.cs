@@ -119,16 +119,17 @@ namespace BRABEVIO.ProcessCommon.MachineList
       // clear temp list
 			Clear();
 
+			// Declared outside the try, so the finally releases them whatever happens.
+			IntPtr handle = IntPtr.Zero;
+			IntPtr pBuffer = IntPtr.Zero;
 			try
 			{
 				int result;
 				int count;
-				IntPtr handle;
 				Win32API.NETRESOURCE nr;
 				// Stack-driven walk: containers that are not servers are pushed and opened later,
 				// so the search goes depth-first without recursion.
 				Stack resourceStack = new Stack();
-				IntPtr pBuffer = IntPtr.Zero;
                                 
 				// A single 16 KB buffer is reused for every enumeration call. WNetEnumResource may
 				// update bufferSize through ref.
@@ -207,10 +208,8 @@ namespace BRABEVIO.ProcessCommon.MachineList
 					} while(true);
 					// Each opened handle is closed before the next stack entry is opened.
 					result = Win32API.WNetCloseEnum(handle);
+					handle = IntPtr.Zero;
 				} while(resourceStack.Count > 0);
-    
-				// The buffer is freed only on normal completion.
-				Marshal.FreeHGlobal(pBuffer);
 			}
 			catch
 			{
@@ -219,6 +218,12 @@ namespace BRABEVIO.ProcessCommon.MachineList
 
 				// send error back to caller
 				throw;
+			}
+			finally
+			{
+				// An exception can leave an enumeration open; the buffer is freed in every case.
+				if(handle != IntPtr.Zero) Win32API.WNetCloseEnum(handle);
+				Marshal.FreeHGlobal(pBuffer);
 			}
 		}
 	}
