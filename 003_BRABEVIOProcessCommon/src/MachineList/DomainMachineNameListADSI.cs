@@ -38,13 +38,15 @@ namespace BRABEVIO.ProcessCommon.MachineList
 				string key = "WinNT://"+domainName+"";
 				// The WinNT provider lists the domain's children, and the schema filter keeps only
 				// computer objects.
-				DirectoryEntry root = new DirectoryEntry(key);
-				DirectoryEntries processors = root.Children;
-				processors.SchemaFilter.Add("computer");
+				using (DirectoryEntry root = new DirectoryEntry(key))
+				{
+					DirectoryEntries processors = root.Children;
+					processors.SchemaFilter.Add("computer");
 
-				// load temp list with all names
-				foreach (DirectoryEntry child in processors)
-					Add(child.Name);
+					// load temp list with all names; each entry's directory handle is released
+					foreach (DirectoryEntry child in processors)
+						using (child) Add(child.Name);
+				}
 
 			}
 			catch(Exception ex)
