@@ -56,6 +56,24 @@ namespace BRABEVIO.Process.Tests
 		}
 
 		[Fact]
+		public void RecordWritesPointDecimalsUnderACommaCulture()
+		{
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				CSRRecord r = new CSRRecord();
+				r.ParseRecord("A,20240301,20240301,01:02:03,01:02:03,1,0,1,CPU,1.50");
+				r.Resources.Add(new CSRResource("DISK", 1.23456m, 2));
+				Assert.Equal("A,20240301,20240301,01:02:03,01:02:03,1,0,2,CPU,1.50,DISK,1.23", r.AsServerResourceRecord);
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
 		public void ReaderAndWriterRoundTripPlainAndCSRPlus()
 		{
 			string[] plain = {

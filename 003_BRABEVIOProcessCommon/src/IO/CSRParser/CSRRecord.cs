@@ -77,7 +77,7 @@ namespace BRABEVIO.ProcessCommon.IO.CSRParser
 					// Whole values, and values with no precision set, use default decimal
 					// formatting, which keeps the stored scale: 5.00m prints "5.00".
 					if (csrResource.Value == decimal.Truncate(csrResource.Value) || csrResource.Precision < 0) {
-						sb.Append(csrResource.Value.ToString());
+						sb.Append(csrResource.Value.ToString(CultureInfo));
 					} else { 
 						// Otherwise the value is rounded to Precision places: 1.23456 at precision
 						// 2 prints 1.23, and precision 0 prints an integer.
@@ -88,7 +88,7 @@ namespace BRABEVIO.ProcessCommon.IO.CSRParser
 								decimalFormatter.Append("0");
 							}
 						}
-						sb.Append(csrResource.Value.ToString(decimalFormatter.ToString()));
+						sb.Append(csrResource.Value.ToString(decimalFormatter.ToString(), CultureInfo));
 					}
 
 					// There is no comma after the last resource. With no resources, the line ends
