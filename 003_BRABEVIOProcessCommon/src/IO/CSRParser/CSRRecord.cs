@@ -43,12 +43,12 @@ namespace BRABEVIO.ProcessCommon.IO.CSRParser
 				//	header,<date start>,<date end>,<time start>,<time end>,<shift>,<#IDs>[,<ID name>,<ID value>]...<#RATEs>[,<RATE ID>,<Amount>]...
 				StringBuilder	sb = new StringBuilder(2048);
 				sb.Append(recordHeader + ",");
-				// Dates and times here are formatted with the thread culture, not the fixed en-US
-				// culture held by this record.
-				sb.Append(dateStart.ToString("yyyyMMdd") + ",");
-				sb.Append(dateEnd.ToString("yyyyMMdd") + ",");
-				sb.Append(dateStart.ToString("HH:mm:ss") + ",");
-				sb.Append(dateEnd.ToString("HH:mm:ss") + ",");
+				// Dates and times here are formatted with the fixed en-US culture held by this
+				// record, not the thread culture.
+				sb.Append(dateStart.ToString("yyyyMMdd", CultureInfo) + ",");
+				sb.Append(dateEnd.ToString("yyyyMMdd", CultureInfo) + ",");
+				sb.Append(dateStart.ToString("HH:mm:ss", CultureInfo) + ",");
+				sb.Append(dateEnd.ToString("HH:mm:ss", CultureInfo) + ",");
 				// Only shift codes 1 to 9 are written. Any other code leaves the field empty but
 				// keeps its comma.
 				if (shiftCode >= '1' && shiftCode <= '9') {
@@ -113,8 +113,8 @@ namespace BRABEVIO.ProcessCommon.IO.CSRParser
 				string csrStr = this.AsServerResourceRecord;
 				StringBuilder sb = new StringBuilder(1536);
 				sb.Append("CSR+");
-				sb.Append(dateStart.ToString("yyyyMMdd"));
-				sb.Append(dateEnd.ToString("yyyyMMdd"));
+				sb.Append(dateStart.ToString("yyyyMMdd", CultureInfo));
+				sb.Append(dateEnd.ToString("yyyyMMdd", CultureInfo));
 				string acctCode = "";
 				for (int idx = 0; idx < listIdentifiers.Count; idx++)
 				{
