@@ -26,6 +26,16 @@ namespace BRABEVIO.Process.Tests
 		}
 
 		[Fact]
+		public void CSVParserRegExSplitsAtAPipeOrADotDelimiter()
+		{
+			CSVParserRegEx parser = new CSVParserRegEx();
+			parser.FieldDelimiter = '|';
+			Assert.Equal(new[] { "a", "\"b|c\"", "d" }, parser.ParseLine("a|\"b|c\"|d").Cast<string>());
+			parser.FieldDelimiter = '.';
+			Assert.Equal(new[] { "10", "20", "" }, parser.ParseLine("10.20.").Cast<string>());
+		}
+
+		[Fact]
 		public void KeywordValueParserReadsItsDocExample()
 		{
 			IDictionary d = KeywordValueParser.Parse(@"keyword1=value2;keyword2=value2; keyword 3 = value3; keyword 4 = 'value4'; keyword5='value5'");

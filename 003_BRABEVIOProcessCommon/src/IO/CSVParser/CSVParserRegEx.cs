@@ -29,10 +29,11 @@ namespace BRABEVIO.ProcessCommon.IO.CSVParser
         private void ConfigurePattern()
 		{
 			// Matches a delimiter only when an even number of qualifiers follows it to the end of
-			// the line, i.e. when it sits outside quotes. Neither character is escaped, so a
-			// delimiter or qualifier with special meaning in a pattern alters it.
+			// the line, i.e. when it sits outside quotes. The delimiter is escaped, so a pipe or a
+			// dot matches only itself; the qualifier is not, so one with special meaning in a
+			// pattern alters it.
 			_regEx = new Regex(
-				_fieldDelimiter +
+				Regex.Escape(_fieldDelimiter.ToString()) +
 				"(?=([^" + _textQualifier + "]*" +
 				_textQualifier + "[^" + _textQualifier + "]*" +
 				_textQualifier + ")*(?![^" + _textQualifier + "]*" +
