@@ -84,7 +84,7 @@ namespace BRABEVIO.Process.Tests
 			Assert.InRange(today, start, stop);
 			Assert.Equal(end, BRABEVIODate.GetDateEndFromKeyword("CURDAY"));
 			BRABEVIODate.ParseDate("20240229", out start, out stop);
-			Assert.Equal(new[] { new DateTime(2024, 2, 29), new DateTime(2024, 2, 29) }, new[] { start, stop });
+			Assert.Equal(new[] { new DateTime(2024, 2, 29), new DateTime(2024, 2, 29, 23, 59, 59) }, new[] { start, stop });
 			Assert.Throws<FormatException>(() => BRABEVIODate.ParseDate("20230229", out start, out stop));
 			Assert.Throws<ArgumentException>(() => BRABEVIODate.GetDateRangeFromKeyword("NEXDAY", out start, out stop));
 		}

@@ -295,8 +295,8 @@ namespace BRABEVIO.ProcessCommon.Date
 				CultureInfo cicEnUS = new CultureInfo("en-US");
 				// not a valid keyword - parse as std BRABEVIO date format - returns are single day range
 				dateRangeStart = DateTime.ParseExact(dateOrKeyword, "yyyyMMdd", cicEnUS);
-				// Both ends are midnight of the parsed day, so the range is a single instant.
-				dateRangeEnd = dateRangeStart;
+				// The range runs from midnight to 23:59:59 of the parsed day, as a day keyword's does.
+				dateRangeEnd = dateRangeStart.AddDays(1).AddSeconds(-1);
 			}
 		}
 	}
