@@ -186,9 +186,10 @@ namespace BRABEVIO.ProcessCommon
                 } 
                 else 
                 {
-                  // sanity check - set it to itself
+                  // sanity check - set it to itself; only %LogDate_start% and %LogDate_end% take
+                  // the LogDate value, a plain yyyyMMdd date
                   expanded = expanded.Replace(
-                    @"%"+currentMacroName+@"%",searchMacroName);                  
+                    @"%"+currentMacroName+@"%",(currentMacroName.ToLower() == "logdate_start" || currentMacroName.ToLower() == "logdate_end") ? searchMacroName : @"%"+currentMacroName+@"%");                  
                 }
               } // else of if we have it in a list
             } // if more parameters exist

@@ -99,6 +99,15 @@ namespace BRABEVIO.Process.Tests
 		}
 
 		[Fact]
+		public void MacroExpanderLeavesTextThatIsNoMacroUnchanged()
+		{
+			Assert.Equal("%Report_end% of 50% or 60%", MacroExpander.ExpandMacroString("%Report_end% of 50% or 60%"));
+			// a LogDate that is a plain date is both ends of its day
+			MacroExpander.AddMacro("LogDate", "20240105");
+			Assert.Equal("20240105-20240105", MacroExpander.ExpandMacroString("%LogDate_start%-%LogDate_end%"));
+		}
+
+		[Fact]
 		public void DateStampTraceListenerStampsEachLineAtItsIndent()
 		{
 			System.IO.TextWriter console = Console.Out;
