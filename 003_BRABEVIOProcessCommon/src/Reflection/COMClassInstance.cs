@@ -24,7 +24,7 @@ namespace BRABEVIO.ProcessCommon.Reflection
 		}
 		~COMClassInstance()
 		{
-			Dispose();
+			Dispose(false);
 		}
 
 		public Type COMType
