@@ -197,11 +197,12 @@ namespace BRABEVIO.ProcessCommon.Reflection
 				throw new Exception("InvokeMember has been called a COM Class that has not been created.");
 
 			// outFlags must be at least as long as parameters. A true entry passes that argument
-			// by reference, so its new value is written back into parameters.
-			ParameterModifier pm = new ParameterModifier(parameters.Length);
+			// by reference, so its new value is written back into parameters. A method without
+			// arguments gets no modifier, since a modifier needs at least one.
+			ParameterModifier[] pm = parameters.Length > 0 ? new ParameterModifier[] {new ParameterModifier(parameters.Length)} : null;
 			for (int i=0; i<parameters.Length; i++)
 			{
-				pm[i] = outFlags[i];
+				pm[0][i] = outFlags[i];
 			}
 
 			return comType.InvokeMember(
@@ -210,7 +211,7 @@ namespace BRABEVIO.ProcessCommon.Reflection
 				null,
 				comInstance,
 				parameters,
-				new ParameterModifier[] {pm},
+				pm,
 				null,
 				null);
 		}
