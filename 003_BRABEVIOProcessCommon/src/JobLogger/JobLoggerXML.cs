@@ -130,8 +130,8 @@ namespace BRABEVIO.ProcessCommon.JobLogger
 			if ( args == null || args.Length == 0 )
 			{
 				// WriteString escapes these characters itself. WriteCData throws if the text
-				// contains "]]>".
-				if ( format.IndexOfAny ( ENTITY_REF_LIST ) > 0 )
+				// contains "]]>", so such text is written as an escaped string.
+				if ( format.IndexOfAny ( ENTITY_REF_LIST ) > 0 && format.IndexOf ( "]]>" ) < 0 )
 					writer.WriteCData ( format );
 				else
 					writer.WriteString ( format );
@@ -142,8 +142,9 @@ namespace BRABEVIO.ProcessCommon.JobLogger
 				// Throws FormatException if format has placeholders that args do not satisfy.
 				builder.AppendFormat ( format , args ) ;
 				string				line = builder.ToString () ;
-				// Line breaks also select CDATA, so multi-line messages keep their layout.
-				if ( line.IndexOfAny ( ENTITY_REF_LIST ) > 0 || line.IndexOf ( "\r" ) >= 0 || line.IndexOf ( "\n" ) >= 0 )
+				// Line breaks also select CDATA, so multi-line messages keep their layout. Text with
+				// "]]>" is written as an escaped string.
+				if ( ( line.IndexOfAny ( ENTITY_REF_LIST ) > 0 || line.IndexOf ( "\r" ) >= 0 || line.IndexOf ( "\n" ) >= 0 ) && line.IndexOf ( "]]>" ) < 0 )
 					writer.WriteCData ( line ) ;
 				else
 					writer.WriteString ( line ) ;
