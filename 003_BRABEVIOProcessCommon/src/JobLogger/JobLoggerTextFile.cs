@@ -133,6 +133,9 @@ namespace BRABEVIO.ProcessCommon.JobLogger
 					// hold the lines into this builder
 					StringBuilder		line = new StringBuilder () ;
 
+					// Arguments are applied first, so each line is written already formatted.
+					if ( args != null && args.Length > 0 ) format = String.Format ( format , args ) ;
+
 					// format is at least one character here (the empty case returned earlier), so
 					// format[0] is valid on the first pass.
 					int				scan = 0 ;
@@ -147,8 +150,7 @@ namespace BRABEVIO.ProcessCommon.JobLogger
 							if ( scan < format.Length ) scan++ ;
 							if ( scan < format.Length && format[scan] == '\n' ) scan++ ;
 							// Every break emits the collected line, even an empty one, so "a\n\nb"
-							// gives "a", "" and "b". Lines are written without formatting, and
-							// args are not applied on this path.
+							// gives "a", "" and "b". Lines are written without further formatting.
 							lineList.Add ( line.ToString () ) ;
 							line.Length = 0 ;
 						}
