@@ -29,8 +29,15 @@ namespace BRABEVIO.ProcessCommon.JobLogger
 			{
 				try
 				{
-					writer.Flush () ;
-					writer.Close () ;
+					try
+					{
+						writer.Flush () ;
+					}
+					finally
+					{
+						// Closed even if Flush throws, so the file is released.
+						writer.Close () ;
+					}
 				}
 				finally
 				{
