@@ -87,8 +87,8 @@ namespace BRABEVIO.ProcessCommon.IO.CSRParser
             catch
             {
                 Console.WriteLine("Unable to open output file...");
-                // Returns with the reader still open, since the input opened before the output
-                // failed.
+                // The input opened before the output failed, so it is closed first.
+                csr.FileClose();
                 return;
             }
 
