@@ -84,9 +84,10 @@ namespace BRABEVIO.ProcessCommon.Mail
 
       // add attachments using file name in the array
       string attachmentFilename = null;
-      // This single flag covers all attachments. Once any file is copied, cleanup later tries to
-      // delete every listed name from TEMP.
+      // This single flag covers all attachments. Once any file is copied, cleanup later deletes
+      // the copies listed in tempFiles, and only those.
       bool useTempFile = false;
+      ArrayList tempFiles = new ArrayList();
       if ((paramfilenameAttachmentList != null) && (paramfilenameAttachmentList.Count > 0)) 
       {
         // for each file...
@@ -122,6 +123,7 @@ namespace BRABEVIO.ProcessCommon.Mail
               // different folders collide, and File.Copy throws if the target already exists.
               attachmentFilename = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), Path.GetFileName((string)paramfilenameAttachmentList[i]));
               File.Copy((string)paramfilenameAttachmentList[i], attachmentFilename);
+              tempFiles.Add(attachmentFilename);
               useTempFile = true;
             }
             catch(Exception exLowLevel)
@@ -150,11 +152,9 @@ namespace BRABEVIO.ProcessCommon.Mail
       {
         try 
         {
-          for (int i=0; i< paramfilenameAttachmentList.Count; i++)
+          for (int i=0; i< tempFiles.Count; i++)
           {
-            // The temp name is rebuilt the same way it was created. The list must not change
-            // between sending and cleanup.
-            attachmentFilename = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), Path.GetFileName((string)paramfilenameAttachmentList[i]));
+            attachmentFilename = (string)tempFiles[i];
             File.Delete(attachmentFilename);
           }
         }
