@@ -122,7 +122,6 @@ static void Prepare(Handle *c, const char *url)
 	if (!c->passive) curl_easy_setopt(c->curl, CURLOPT_FTPPORT, "-");
 	if (c->proxy) curl_easy_setopt(c->curl, CURLOPT_PROXY, c->proxy);
 	if (c->bypass) curl_easy_setopt(c->curl, CURLOPT_NOPROXY, c->bypass);
-	if (c->http) curl_easy_setopt(c->curl, CURLOPT_FAILONERROR, 1L);
 	c->error[0] = 0;
 }
 
@@ -383,7 +382,6 @@ int HttpSendRequest(void *request, const char *headers, unsigned int headersLeng
 	if (r->body == NULL)
 		return errno = ERROR_WRITE_FAULT, 0;
 	Prepare(c, r->url);
-	curl_easy_setopt(c->curl, CURLOPT_FAILONERROR, 0L);
 	curl_easy_setopt(c->curl, CURLOPT_WRITEFUNCTION, fwrite);
 	curl_easy_setopt(c->curl, CURLOPT_WRITEDATA, r->body);
 	int ok = Perform(c), error = errno;
