@@ -306,11 +306,7 @@ namespace BRABEVIO.Process.JobRunner
 							programName = xn.Attributes["programName"].Value;
 						foreach (XmlAttribute xAttr in xn.Attributes)
 						{
-							if (xAttr.Name=="programName")
-							{
-								programName = xAttr.Value;
-							}
-							else
+							if (xAttr.Name!="programName")
 							{
 								parameterName = xAttr.Name;
 								val = xAttr.Value;
