@@ -25,8 +25,8 @@ namespace BRABEVIO.ProcessCommon.IO.CSVParser
         /// <value>The text qualifier.</value>
         public char TextQualifier
 		{
-			get { return fextQualifierValue; }
-			set { fextQualifierValue = value; }
+			get { return textQualifierValue; }
+			set { textQualifierValue = value; }
 		}
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace BRABEVIO.ProcessCommon.IO.CSVParser
         // Private Vars
         private ArrayList fieldList = new ArrayList();
 		private char fieldDelimiterValue = ',';
-		private char fextQualifierValue = '"';
+		private char textQualifierValue = '"';
 
 	}
 }
