@@ -35,8 +35,7 @@ namespace BRABEVIO.ProcessCommon.IO.CSRParser
 		{
 			// Name and Value are strings, which are immutable, so copying the references gives an
 			// independent instance.
-			CSRIdentifier newInstance = new CSRIdentifier(Name, Value);
-			return (object) newInstance;
+			return new CSRIdentifier(Name, Value);
 		}
 	}
 }

@@ -57,8 +57,7 @@ namespace BRABEVIO.ProcessCommon.IO.CSRParser
 		{
 			// The rate code is an immutable string and the rest are value types, so the clone
 			// shares nothing that can change.
-			CSRResource newInstance = new CSRResource(RateCode, Value, Precision);
-			return (object) newInstance;
+			return new CSRResource(RateCode, Value, Precision);
 		}
 	}
 }
