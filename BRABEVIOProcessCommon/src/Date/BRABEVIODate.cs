@@ -105,8 +105,8 @@ namespace BRABEVIO.ProcessCommon.Date
 						// Wednesday (3) this steps back 3 days to Sunday, then forward 6 to
 						// Saturday.
 						return new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 23, 59, 59)
-							.AddDays((double) -(int) DateTime.Now.DayOfWeek)
-							.AddDays((double) 6);
+							.AddDays(-(int) DateTime.Now.DayOfWeek)
+							.AddDays(6);
 					}
 
 				case "**CURMON":
@@ -134,8 +134,8 @@ namespace BRABEVIO.ProcessCommon.Date
 					} else {
 						// This is the same Sunday-based week, moved back 7 days.
 						return new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 23, 59, 59)
-							.AddDays((double) -(int) DateTime.Now.DayOfWeek - 7)
-							.AddDays((double) 6);
+							.AddDays(-(int) DateTime.Now.DayOfWeek - 7)
+							.AddDays(6);
 					}
 
 				case "**PREMON":
@@ -190,7 +190,7 @@ namespace BRABEVIO.ProcessCommon.Date
 						return CURWEK_Start;
 					} else {
 						return new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0)
-							.AddDays((double) -(int) DateTime.Now.DayOfWeek);
+							.AddDays(-(int) DateTime.Now.DayOfWeek);
 					}
 
 				case "**CURMON":
@@ -216,7 +216,7 @@ namespace BRABEVIO.ProcessCommon.Date
 						return PREWEK_Start;
 					} else {
 						return new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0)
-							.AddDays((double) -(int) DateTime.Now.DayOfWeek - 7);
+							.AddDays(-(int) DateTime.Now.DayOfWeek - 7);
 					}
 
 				case "**PREMON":
