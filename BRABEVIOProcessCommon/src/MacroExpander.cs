@@ -36,8 +36,7 @@ namespace BRABEVIO.ProcessCommon
       m_usrMacros = new ListDictionary();
 
       // add all environment variables
-      IDictionary allEnv = Environment.GetEnvironmentVariables();
-      foreach( DictionaryEntry de in allEnv ) 
+      foreach( DictionaryEntry de in Environment.GetEnvironmentVariables() ) 
       {
         // Keys are lower-cased to make lookup case-insensitive. Variables differing only in case
         // would make Add throw.
