@@ -1148,10 +1148,10 @@ namespace BRABEVIO.Process.JobRunner
 
 											newCacheEntry.AssemblyInstance = Assembly.Load(newCacheEntry.AssemblyName);
 										}
-										catch (Exception EE)
+										catch (Exception loadException)
 										{
-											BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Error loading assembly: {0}",EE.Message);
-											throw EE;
+											BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Error loading assembly: {0}",loadException.Message);
+											throw loadException;
 										}
 									}
 									
