@@ -203,8 +203,8 @@ namespace BRABEVIO.Process.JobRunner
 			{
 				BRABEVIOTrace.WriteEntry( "File {0} does not exist; searching..." , paramJobFilename ) ;
 
-				// data source directory
-				string DataSourceDirectory = Path.Combine( BRABEVIOInfo.Admin.InstallLocation , "JobFiles" ) ;
+				// job file directory
+				string jobFileDirectory = Path.Combine( BRABEVIOInfo.Admin.InstallLocation , "JobFiles" ) ;
 
 				// append .xml
 				BRABEVIOTrace.WriteEntry( "Checking {0}" , paramJobFilename + ".xml" ) ;
@@ -215,19 +215,19 @@ namespace BRABEVIO.Process.JobRunner
 				}
 				else 
 				{
-					BRABEVIOTrace.WriteEntry( "Checking {0}" , Path.Combine( DataSourceDirectory , paramJobFilename ) ) ;
-					if ( File.Exists( Path.Combine( DataSourceDirectory , paramJobFilename ) ) ) 
+					BRABEVIOTrace.WriteEntry( "Checking {0}" , Path.Combine( jobFileDirectory , paramJobFilename ) ) ;
+					if ( File.Exists( Path.Combine( jobFileDirectory , paramJobFilename ) ) ) 
 					{
 						BRABEVIOTrace.WriteEntry( "found" ) ;
-						paramJobFilename = Path.Combine( DataSourceDirectory , paramJobFilename ) ;
+						paramJobFilename = Path.Combine( jobFileDirectory , paramJobFilename ) ;
 					}
 					else 
 					{
-						BRABEVIOTrace.WriteEntry( "Checking {0}" , Path.Combine( DataSourceDirectory , paramJobFilename ) + ".xml" ) ;
-						if ( File.Exists( Path.Combine( DataSourceDirectory , paramJobFilename ) + ".xml" ) ) 
+						BRABEVIOTrace.WriteEntry( "Checking {0}" , Path.Combine( jobFileDirectory , paramJobFilename ) + ".xml" ) ;
+						if ( File.Exists( Path.Combine( jobFileDirectory , paramJobFilename ) + ".xml" ) ) 
 						{
 							BRABEVIOTrace.WriteEntry( "found" ) ;
-							paramJobFilename = Path.Combine( DataSourceDirectory , paramJobFilename ) + ".xml" ;
+							paramJobFilename = Path.Combine( jobFileDirectory , paramJobFilename ) + ".xml" ;
 						}
 						else 
 						{
