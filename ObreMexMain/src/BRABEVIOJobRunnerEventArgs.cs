@@ -10,7 +10,7 @@ namespace BRABEVIO.Process.JobRunner
         /// <summary>
 		/// Create an JobRunProcessEventArgs object with a null process object and an unknown start time.
 		/// </summary>
-		public JobRunProcessEventArgs(): this((ProcessItem)null, System.DateTime.MinValue) {}
+		public JobRunProcessEventArgs(): this(null, System.DateTime.MinValue) {}
 
         /// <summary>
         /// Every new event starts out reporting success. The runner must overwrite this to report a
@@ -170,7 +170,7 @@ namespace BRABEVIO.Process.JobRunner
         /// <summary>
 		/// Create an JobRunStepEventArgs object with a null process and step objects and an unknown start time.
 		/// </summary>
-		public JobRunStepEventArgs(): this((JobItem) null, (JobStepItem) null, System.DateTime.MinValue) {}
+		public JobRunStepEventArgs(): this(null, null, System.DateTime.MinValue) {}
 
         /// <summary>
         /// Every new event starts out reporting success, the same as JobRunProcessEventArgs.
