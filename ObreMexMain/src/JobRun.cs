@@ -339,9 +339,7 @@ namespace BRABEVIO.Process.JobRunner
 				
 					// require at least one form of logging, so include standard output
 					
-					IJobLogger soLogger = new JobLoggerStdOut();
-					
-					JobLogger.JobLogger.JobLoggerAdd(soLogger);
+					JobLogger.JobLogger.JobLoggerAdd(new JobLoggerStdOut());
 
 				}			
 			}
