@@ -679,7 +679,7 @@ namespace BRABEVIO.Process.JobRunner
 					}
 
 					// send mail and raise error if failed
-					if ( mailer.SendMail( args.Job.SmtpServer , args.Job.SmtpFrom , args.Job.SmtpTo , message.ToString() , null , args.LogFilenames ) == Constants.EXITCODE_SUCCESS ) 
+					if ( mailer.SendMail( args.Job.SmtpServer , args.Job.SmtpFrom , args.Job.SmtpTo , message , null , args.LogFilenames ) == Constants.EXITCODE_SUCCESS ) 
 					{
 						JobLogger.JobLogger.WriteEntry( "Job log sent to '" + args.Job.SmtpTo+ "'." ) ;
 					}
