@@ -833,11 +833,11 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 		{
 			#region  Windows native methods and flags
 
-			public const uint FILE_ATTRIBUTE_NORMAL = (uint)0x00000080;
+			public const uint FILE_ATTRIBUTE_NORMAL = 0x00000080;
 			public const int FORMAT_MESSAGE_FROM_SYSTEM = 0x00001000;
-			public const uint FTP_TRANSFER_TYPE_ASCII = (uint)0x00000001;
-			public const uint FTP_TRANSFER_TYPE_BINARY = (uint)0x00000002;
-			public const uint GENERIC_READ = (uint)0x80000000;
+			public const uint FTP_TRANSFER_TYPE_ASCII = 0x00000001;
+			public const uint FTP_TRANSFER_TYPE_BINARY = 0x00000002;
+			public const uint GENERIC_READ = 0x80000000;
 			public const uint INTERNET_OPEN_TYPE_PRECONFIG = 0; // use registry configuration
 			public const uint INTERNET_OPEN_TYPE_DIRECT = 1; // direct to net
 			public const uint INTERNET_OPEN_TYPE_PRECONFIG_WITH_NO_AUTOPROXY = 2; // default browser configuration
