@@ -344,13 +344,13 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 			if (filenameFrom.ToLower().StartsWith("file://"))
 				sourceIsFTP = false;
 
-			else if (filenameFrom.IndexOfAny(new char[] { (char)92 }) >= 0)
+			else if (filenameFrom.IndexOfAny(new char[] { '\\' }) >= 0)
 				sourceIsFTP = false;
 
 			bool destinationIsFTP = true;
 			if (filenameTo.ToLower().StartsWith("file://"))
 				destinationIsFTP = false;
-			else if (filenameTo.IndexOfAny(new char[] { (char)92 }) >= 0)
+			else if (filenameTo.IndexOfAny(new char[] { '\\' }) >= 0)
 				destinationIsFTP = false;
 
 			// At least one side must be local, because the transfer is always a Put from disk or a
@@ -516,7 +516,7 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 
 			//Make sure it's an FTP file (ie no slashes, no "file" prefix)
 			if (filename.ToLower().StartsWith("file://") == true ||
-				 filename.IndexOfAny(new char[] { (char)58, (char)92 }) >= 0)
+				 filename.IndexOfAny(new char[] { ':', '\\' }) >= 0)
 			{
 				BRABEVIOTrace.WriteEntry(TraceLevel.Error, "The filename should be a FTP file");
 				BRABEVIOTrace.SectionEnd("FileTransferFTP DeleteFile");
@@ -574,13 +574,13 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 			if (filenameFrom.ToLower().StartsWith("file://"))
 				sourceIsFTP = false;
 
-			else if (filenameFrom.IndexOfAny(new char[] { (char)92 }) >= 0)
+			else if (filenameFrom.IndexOfAny(new char[] { '\\' }) >= 0)
 				sourceIsFTP = false;
 
 			bool destinationIsFTP = true;
 			if (filenameTo.ToLower().StartsWith("file://"))
 				destinationIsFTP = false;
-			else if (filenameTo.IndexOfAny(new char[] { (char)92 }) >= 0)
+			else if (filenameTo.IndexOfAny(new char[] { '\\' }) >= 0)
 				destinationIsFTP = false;
 
 			if (sourceIsFTP == true && destinationIsFTP == true)
