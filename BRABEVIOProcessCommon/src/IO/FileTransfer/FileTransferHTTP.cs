@@ -439,7 +439,7 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 
 			// 0 equals INTERNET_OPEN_TYPE_PRECONFIG, so a missing or unrecognised OpenType falls
 			// back to the preconfigured settings.
-			uint		openType = 0 ;
+			uint		openType = Win32API.INTERNET_OPEN_TYPE_PRECONFIG ;
 			string		openTypeTest = GetParameterValue ( "OpenType" ) ;
 			if ( openTypeTest != null )
 			{
