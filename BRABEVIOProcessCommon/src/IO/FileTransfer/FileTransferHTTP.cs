@@ -341,12 +341,12 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 				// Server responses can run over several lines, so this buffer is larger than the
 				// FormatMessage ones.
 				StringBuilder		buffer = new StringBuilder ( 8 * 1024 ) ;
-				// capacity is passed by ref and updated by the call. o receives the response error
-				// code, which is discarded.
-				int					capacity = buffer.Capacity , o ;
+				// capacity is passed by ref and updated by the call. responseError receives the response
+				// error code, which is discarded.
+				int					capacity = buffer.Capacity , responseError ;
 				// The return value is ignored, so when no response text is written the caller gets
 				// an empty string.
-				InternetGetLastResponseInfo ( out o , buffer , ref capacity ) ;
+				InternetGetLastResponseInfo ( out responseError , buffer , ref capacity ) ;
 				return buffer.ToString () ;
 			}
 		}
