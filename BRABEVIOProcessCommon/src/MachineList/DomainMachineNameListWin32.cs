@@ -24,7 +24,7 @@ namespace BRABEVIO.ProcessCommon.MachineList
 		  public const uint RESOURCETYPE_ANY		= 0x00000000;
 		  public const uint RESOURCETYPE_DISK		= 0x00000001;
 		  public const uint RESOURCETYPE_PRINT		= 0x00000002;
-		  public const uint RESORUCETYPE_RESERVED	= 0x00000008;
+		  public const uint RESOURCETYPE_RESERVED	= 0x00000008;
 		  public const uint RESOURCETYPE_UNKNOWN	= 0xFFFFFFFF;
 		  public const uint RESOURCEUSAGE_CONNECTABLE = 0x00000001;
 		  public const uint RESOURCEUSAGE_CONTAINER = 0x00000002;
