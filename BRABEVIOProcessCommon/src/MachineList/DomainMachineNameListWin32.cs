@@ -147,7 +147,7 @@ namespace BRABEVIO.ProcessCommon.MachineList
 					if(resourceStack.Count == 0) 
 					{
 						// open site 
-						result = Win32API.WNetOpenEnum(Win32API.RESOURCE_GLOBALNET, 0, Win32API.RESOURCEUSAGE_ALL, null, out handle);
+						result = Win32API.WNetOpenEnum(Win32API.RESOURCE_GLOBALNET, Win32API.RESOURCETYPE_ANY, Win32API.RESOURCEUSAGE_ALL, null, out handle);
 					} 
 					else 
 					{
@@ -155,7 +155,7 @@ namespace BRABEVIO.ProcessCommon.MachineList
 						nr = (Win32API.NETRESOURCE)resourceStack.Pop();
 
 						// open that level
-						result = Win32API.WNetOpenEnum(Win32API.RESOURCE_GLOBALNET, 0, Win32API.RESOURCEUSAGE_ALL, nr, out handle);
+						result = Win32API.WNetOpenEnum(Win32API.RESOURCE_GLOBALNET, Win32API.RESOURCETYPE_ANY, Win32API.RESOURCEUSAGE_ALL, nr, out handle);
 					}
 
 					// The inner loop pulls batches until the provider reports no more items.
