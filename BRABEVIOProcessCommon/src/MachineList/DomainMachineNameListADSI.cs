@@ -35,10 +35,9 @@ namespace BRABEVIO.ProcessCommon.MachineList
 			try
 			{
 				// search domain for all computers
-				string key = "WinNT://"+domainName+"";
 				// The WinNT provider lists the domain's children, and the schema filter keeps only
 				// computer objects.
-				using (DirectoryEntry root = new DirectoryEntry(key))
+				using (DirectoryEntry root = new DirectoryEntry("WinNT://"+domainName+""))
 				{
 					DirectoryEntries processors = root.Children;
 					processors.SchemaFilter.Add("computer");

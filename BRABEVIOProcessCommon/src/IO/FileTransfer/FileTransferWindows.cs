@@ -105,10 +105,9 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 			// if file name only (no directory prefix) or the to name is a directory,
 			// tack on the file name.
 			//
-			string		fileTo = Path.GetFileName ( fileNameTo ) ;
 			// GetFileName returns empty when the path ends in a separator, so "C:\Out\" with
 			// "C:\In\a.doc" gives "C:\Out\a.doc".
-			if ( fileTo == string.Empty ) 
+			if ( Path.GetFileName ( fileNameTo ) == string.Empty ) 
 				return Path.Combine ( fileNameTo , Path.GetFileName ( fileNameFrom ) ) ;
 			
 			//
