@@ -72,7 +72,7 @@ namespace BRABEVIO.Process.StepRunners
 
             // NOTE: Properties are defined by an argument that is prefixed with "Property:"
             ArrayList parameters = new ArrayList();
-            foreach (System.Collections.IDictionary itemDict in (System.Collections.CollectionBase)stepParameters)
+            foreach (System.Collections.IDictionary itemDict in stepParameters)
             {
                 foreach (DictionaryEntry itemKV in itemDict)
                 {

@@ -72,12 +72,12 @@ namespace BRABEVIO.Process.StepRunners
 
 		#region Constructor methods
 
-		public ScanProcessor():this(null,(MessageDelegate)null)
+		public ScanProcessor():this(null,null)
         {
         }
 
 		public ScanProcessor(string processFolderName)
-			:this(processFolderName,(MessageDelegate)null)
+			:this(processFolderName,null)
         {
         }
 
