@@ -118,9 +118,7 @@ namespace BRABEVIO.Process.StepRunners
             {
                 // Any exception here is logged and returns failure, including a failed cast of the
                 // result to bool.
-                bool ret = (bool)instanceCOM.InvokeMember("Sort", null);
-
-                if (ret == true) exitCode = Globals.Constants.EXITCODE_SUCCESS;
+                if ((bool)instanceCOM.InvokeMember("Sort", null)) exitCode = Globals.Constants.EXITCODE_SUCCESS;
             }
             catch (Exception ex)
             {

@@ -149,7 +149,6 @@ namespace BRABEVIO.Process.StepRunners
 			// load successful.
 			int exitCode = Constants.EXITCODE_FAILURE;		// return EXITCODE_FAILURE by default
 			bool defaultLoadSuccessful = true;				// Watch for failed loads
-			string dbLoadDateRule;
 			bool dbLoadUseBulkLoad;
 			
 			#region ' Check if step is initialized '
@@ -164,8 +163,7 @@ namespace BRABEVIO.Process.StepRunners
 
 			#region ' Get stepParameters '
 
-			dbLoadDateRule = stepParameters.StdParamLogDate;
-			BRABEVIODate.ParseDate(dbLoadDateRule, out dtStart, out dtEnd);
+			BRABEVIODate.ParseDate(stepParameters.StdParamLogDate, out dtStart, out dtEnd);
 			// The end of the parsed log date replaces the earlier previous-day value, so file
 			// dates follow the step's log date parameter.
 			dateYYYYMMDD = BRABEVIODate.ConvertDateToYYYYMMDD(dtEnd);

@@ -58,7 +58,6 @@ namespace BRABEVIO.Process.StepRunners
 		{
 			bool cleanSubFolders = false;
 			DateTime retainDate = DateTime.Now.Subtract(new TimeSpan(45, 0, 0, 0));	// default to 45 days
-			int intFinalReturnCode = Constants.EXITCODE_FAILURE;
 
 			// Make sure the process folder was configured
 			if (this.processFolder == null)
@@ -152,8 +151,7 @@ namespace BRABEVIO.Process.StepRunners
 			{
 				ScanProcessor cleanupProcessor = new ScanProcessor(process_folder, new ScanProcessor.MessageDelegate(MessageCallback));
 				// This step only runs Cleanup, and its exit code is returned unchanged.
-				intFinalReturnCode = cleanupProcessor.Cleanup(retainDate, cleanSubFolders);
-				return intFinalReturnCode;
+				return cleanupProcessor.Cleanup(retainDate, cleanSubFolders);
 			}
 			catch (Exception exc)
 			{
