@@ -283,10 +283,10 @@ namespace BRABEVIO.Process.StepRunners
 				try{
 					File.Delete(outputFilename);
 				}
-				catch(Exception exc1)
+				catch(Exception exc)
 				{
-					BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Unable to remove existing output file '" + outputFilename + "': " + exc1.Message);
-					WriteMessage(JobLoggerSupport.MessageType.Progress, "Unable to remove existing output file '" + outputFilename + "': " + exc1.Message);
+					BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Unable to remove existing output file '" + outputFilename + "': " + exc.Message);
+					WriteMessage(JobLoggerSupport.MessageType.Progress, "Unable to remove existing output file '" + outputFilename + "': " + exc.Message);
 				}
 			}
 
@@ -324,12 +324,12 @@ namespace BRABEVIO.Process.StepRunners
 				}
 
 			}
-			catch(Exception exc1)
+			catch(Exception exc)
 			{
-				BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Unable to get directory information for '" + folderNameProcess + "': " + exc1.Message);
+				BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Unable to get directory information for '" + folderNameProcess + "': " + exc.Message);
 				BRABEVIOTrace.SectionEnd("ScanProcessor::Consolidate");
-				WriteMessage(JobLoggerSupport.MessageType.Error, "Unable to get directory information for '" + folderNameProcess + "': " + exc1.Message);
-				throw exc1;
+				WriteMessage(JobLoggerSupport.MessageType.Error, "Unable to get directory information for '" + folderNameProcess + "': " + exc.Message);
+				throw exc;
 			}
 
 
@@ -372,12 +372,12 @@ namespace BRABEVIO.Process.StepRunners
 				{
 					peopleCounterDirectory = new DirectoryInfo(Path.Combine(folderNameProcess,serverFolder.ServerFolderName));
 				}
-				catch(Exception exc1)
+				catch(Exception exc)
 				{
-					BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Unable to get directory information for '" + Path.Combine(folderNameProcess,serverFolder.ServerFolderName) + "': " + exc1.Message);
+					BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Unable to get directory information for '" + Path.Combine(folderNameProcess,serverFolder.ServerFolderName) + "': " + exc.Message);
 					BRABEVIOTrace.SectionEnd("ScanProcessor::Consolidate");
-					WriteMessage(JobLoggerSupport.MessageType.Error, "Unable to get directory information for '" + Path.Combine(folderNameProcess,serverFolder.ServerFolderName) + "': " + exc1.Message);
-					throw exc1;
+					WriteMessage(JobLoggerSupport.MessageType.Error, "Unable to get directory information for '" + Path.Combine(folderNameProcess,serverFolder.ServerFolderName) + "': " + exc.Message);
+					throw exc;
 				}
 
 				//Exclude files in this folder
@@ -574,11 +574,11 @@ namespace BRABEVIO.Process.StepRunners
 						BRABEVIOTrace.WriteEntry("Appended " + recordCnt.ToString() + " records from '" + sourceFilenameList[i].ToString() + "'");
 						WriteMessage("Appended " + recordCnt.ToString() + " records from '" + sourceFilenameList[i].ToString() + "'");
 					}
-					catch(Exception exc1)
+					catch(Exception exc)
 					{
 						retVal = Constants.EXITCODE_WARNING;
-						BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Error consolidating file: '" + sourceFilenameList[i].ToString() + "': " + exc1.Message);
-						WriteMessage("Error consolidating file: '" + sourceFilenameList[i].ToString() + "': " + exc1.Message);
+						BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Error consolidating file: '" + sourceFilenameList[i].ToString() + "': " + exc.Message);
+						WriteMessage("Error consolidating file: '" + sourceFilenameList[i].ToString() + "': " + exc.Message);
 					}
 				}
 
@@ -599,12 +599,12 @@ namespace BRABEVIO.Process.StepRunners
 				}
 	
 			}
-			catch(Exception exc1)
+			catch(Exception exc)
 			{
-				BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Consolidation failed: " + exc1.Message);
+				BRABEVIOTrace.WriteEntry(TraceLevel.Error,"Consolidation failed: " + exc.Message);
 				BRABEVIOTrace.SectionEnd("ScanProcessor::Consolidate");
-				WriteMessage("Consolidation failed: " + exc1.Message);
-				throw exc1;
+				WriteMessage("Consolidation failed: " + exc.Message);
+				throw exc;
 			}
 
 			BRABEVIOTrace.WriteEntry("Return code = {0}",retVal);

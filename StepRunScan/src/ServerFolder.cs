@@ -110,9 +110,9 @@ namespace BRABEVIO.Process.StepRunners
 					}
 				}
 			}
-			catch(Exception exc1)
+			catch(Exception exc)
 			{
-				throw exc1;
+				throw exc;
 			}
 		}
 
