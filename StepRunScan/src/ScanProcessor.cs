@@ -366,11 +366,11 @@ namespace BRABEVIO.Process.StepRunners
 				//--
 				BRABEVIOTrace.WriteEntry("Scanning folder {0}",serverFolder.ServerFolderName);
 
-				DirectoryInfo peopleCounterDirectory = null;
+				DirectoryInfo serverFolderDirectory = null;
 
 				try
 				{
-					peopleCounterDirectory = new DirectoryInfo(Path.Combine(folderNameProcess,serverFolder.ServerFolderName));
+					serverFolderDirectory = new DirectoryInfo(Path.Combine(folderNameProcess,serverFolder.ServerFolderName));
 				}
 				catch(Exception exc)
 				{
@@ -399,7 +399,7 @@ namespace BRABEVIO.Process.StepRunners
 							// Exclude specs are re-resolved in each subfolder, because the same
 							// pattern can match different files in each one. An invalid spec is
 							// only warned about, not treated as fatal.
-							FileInfo[] filesToExclude = peopleCounterDirectory.GetFiles(excludeFileList[i].ToString());
+							FileInfo[] filesToExclude = serverFolderDirectory.GetFiles(excludeFileList[i].ToString());
 
 							if(filesToExclude != null && filesToExclude.Length > 0)
 							{
