@@ -168,13 +168,13 @@ namespace BRABEVIO.Process.StepRunners
 
 					// Subfolder file names come from the snapshot taken when the collection was
 					// built, so files created after that point are not considered.
-					ServerFolderCollection newCollection = new ServerFolderCollection(folderNameProcess);
+					ServerFolderCollection serverFolders = new ServerFolderCollection(folderNameProcess);
 				
 					//Check for empty collections
-					if(newCollection.Count > 0)
+					if(serverFolders.Count > 0)
 					{
 						//Process the collection
-						foreach(ServerFolder serverFolder in newCollection)
+						foreach(ServerFolder serverFolder in serverFolders)
 						{
 							WriteMessage("Cleaning subfolder '" + serverFolder.ServerFolderName + "'");
 							if(serverFolder.FolderFilenames != null){
