@@ -148,7 +148,7 @@ namespace BRABEVIO.Process.StepRunners
 			// The exit code stays at failure unless the try block finishes with every attempted
 			// load successful.
 			int exitCode = Constants.EXITCODE_FAILURE;		// return EXITCODE_FAILURE by default
-			bool defaultLoadSuccessful = true;				// Watch for failed loads
+			bool allLoadsSuccessful = true;				// Watch for failed loads
 			bool dbLoadUseBulkLoad;
 			
 			#region ' Check if step is initialized '
@@ -424,7 +424,7 @@ namespace BRABEVIO.Process.StepRunners
 						}
 						else
 						{
-							defaultLoadSuccessful = false;
+							allLoadsSuccessful = false;
 							OnMessage(new JobStepMsgEventArgs("  Load of " + dbLoadItem.LoadType + " file failed: " + instanceCBSLoad.LastErrorMessage, JobLoggerSupport.MessageType.mtError));
 							// The first failed load stops all remaining loads, and the step
 							// returns failure.
@@ -433,7 +433,7 @@ namespace BRABEVIO.Process.StepRunners
 					}
 				}
 				
-				if (defaultLoadSuccessful)
+				if (allLoadsSuccessful)
 				{
 					exitCode = Constants.EXITCODE_SUCCESS;
 				}
