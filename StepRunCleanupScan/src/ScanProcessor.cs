@@ -88,13 +88,13 @@ namespace BRABEVIO.Process.StepRunners
 						DateTime fileDate = DateTime.ParseExact(filename.Substring(index, 8), "yyyyMMdd", System.Globalization.DateTimeFormatInfo.InvariantInfo);
 
 						// Determine if the file date is prior to retain date
-						TimeSpan calcRetainDate = retainDate.Subtract(fileDate);
+						TimeSpan timeBeforeRetainDate = retainDate.Subtract(fileDate);
 
 						// Days counts whole days only. With a retain date at 10:00, a file dated
 						// the day before gives 1 day 10 hours and is removed. A file dated on the
 						// retain day gives 10 hours, so Days is 0 and it is kept. If the parsed
 						// date is not earlier, the loop goes on with earlier years.
-						if (calcRetainDate.Days > 0)
+						if (timeBeforeRetainDate.Days > 0)
 						{
 							// found date falls outside range; Delete this file
 							return true;
