@@ -62,7 +62,7 @@ namespace BRABEVIO.Process.StepRunners
 		/// <param name="stepParameters">A hashtable of current job instance parameters which may be needed to run the step</param>
 		public override int Execute(ParameterItems stepParameters)
 		{
-			IFileTransfer ftp = null;
+			IFileTransfer fileTransfer = null;
 			ArrayList fileTransferList = new ArrayList();
 			int currentExitCode = BRABEVIO.ProcessCommon.Global.Constants.EXITCODE_FAILURE;			
 
@@ -73,11 +73,11 @@ namespace BRABEVIO.Process.StepRunners
 			// instantiate a file transfer interface
 			if (type != null && type.ToLower() == "ftp")
 			{
-				ftp = new FileTransferFTP();
+				fileTransfer = new FileTransferFTP();
 			}
 			else if (type != null && type.ToLower() == "windows")
 			{
-				ftp = new FileTransferWindows();
+				fileTransfer = new FileTransferWindows();
 			}
 			else
 			{
@@ -165,7 +165,7 @@ namespace BRABEVIO.Process.StepRunners
 
 			// The connection settings are read only for FTP. The Windows transfer gets no
 			// parameters.
-			if (ftp is FileTransferFTP)
+			if (fileTransfer is FileTransferFTP)
 			{
 				// if specified on the parameter set, use parameter set instead of config parameters
 
@@ -215,14 +215,14 @@ namespace BRABEVIO.Process.StepRunners
 				}
 		
 
-				ftp.Parameters.Add("OpenType", openType);
-				ftp.Parameters.Add("Passive", passive);
-				ftp.Parameters.Add("ProxyServer", proxyServer);
-				ftp.Parameters.Add("ProxyServerBypass", proxyServerBypass);
-				ftp.Parameters.Add("ServerName", serverName);
-				ftp.Parameters.Add("TransferType", transferType);
-				ftp.Parameters.Add("UserId", userId);
-				ftp.Parameters.Add("UserPassword", userPassword);
+				fileTransfer.Parameters.Add("OpenType", openType);
+				fileTransfer.Parameters.Add("Passive", passive);
+				fileTransfer.Parameters.Add("ProxyServer", proxyServer);
+				fileTransfer.Parameters.Add("ProxyServerBypass", proxyServerBypass);
+				fileTransfer.Parameters.Add("ServerName", serverName);
+				fileTransfer.Parameters.Add("TransferType", transferType);
+				fileTransfer.Parameters.Add("UserId", userId);
+				fileTransfer.Parameters.Add("UserPassword", userPassword);
 			}
 
 			// Success is set once, before the loop. A continued failure lowers it to warning, and
@@ -240,7 +240,7 @@ namespace BRABEVIO.Process.StepRunners
 					// Opening is inside the try, so the finally block calls CloseConnection even
 					// when OpenConnection itself threw. CloseConnection must therefore cope with a
 					// connection that never opened.
-					ftp.OpenConnection();
+					fileTransfer.OpenConnection();
 					BRABEVIOTrace.WriteEntry("Connection opened");
 					foreach (FileTransferEntry currentTransferEntry in fileTransferList)
 					{
@@ -251,17 +251,17 @@ namespace BRABEVIO.Process.StepRunners
 							if(currentTransferEntry.action == FileTransferEntry.TransferAction.fileCopy)
 							{
 								BRABEVIOTrace.WriteEntry("FileTransfer copy issued...");
-								ftp.CopyFile(currentTransferEntry.filenameFrom, currentTransferEntry.filenameTo, currentTransferEntry.overwrite);
+								fileTransfer.CopyFile(currentTransferEntry.filenameFrom, currentTransferEntry.filenameTo, currentTransferEntry.overwrite);
 							}
 							else if(currentTransferEntry.action == FileTransferEntry.TransferAction.fileDelete)
 							{
 								BRABEVIOTrace.WriteEntry("FileTransfer delete issued...");
-								ftp.DeleteFile(currentTransferEntry.filenameFrom);
+								fileTransfer.DeleteFile(currentTransferEntry.filenameFrom);
 							}
 							else if(currentTransferEntry.action == FileTransferEntry.TransferAction.fileMove)
 							{
 								BRABEVIOTrace.WriteEntry("FileTransfer move issued...");
-								ftp.MoveFile(currentTransferEntry.filenameFrom, currentTransferEntry.filenameTo, currentTransferEntry.overwrite);
+								fileTransfer.MoveFile(currentTransferEntry.filenameFrom, currentTransferEntry.filenameTo, currentTransferEntry.overwrite);
 							}
 							else
 							{
@@ -305,7 +305,7 @@ namespace BRABEVIO.Process.StepRunners
 				}
 				finally
 				{
-					ftp.CloseConnection();
+					fileTransfer.CloseConnection();
 				}
 
 			}
