@@ -437,8 +437,7 @@ namespace BRABEVIO.ProcessCommon.IO.FileTransfer
 			if ( this.handleConnection != IntPtr.Zero || this.handleSession != IntPtr.Zero ) 
 				CloseConnection () ;
 
-			// 0 equals INTERNET_OPEN_TYPE_PRECONFIG, so a missing or unrecognised OpenType falls
-			// back to the preconfigured settings.
+			// A missing or unrecognised OpenType falls back to the preconfigured settings.
 			uint		openType = Win32API.INTERNET_OPEN_TYPE_PRECONFIG ;
 			string		openTypeTest = GetParameterValue ( "OpenType" ) ;
 			if ( openTypeTest != null )
